@@ -1,0 +1,43 @@
+using GSLibrary.Arcade.SlotBase;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MinoDex.Fish10
+{
+    /// <summary>
+    /// Error panel shown over the table; closing it always reloads the scene rather than just
+    /// hiding the panel.
+    /// </summary>
+    public class Fish_ErrorView : MonoBehaviour
+    {
+        [SerializeField]
+        private GameObject exitButton;
+        [SerializeField]
+        private GameObject errorMessage;
+
+        private void Awake()
+        {
+            exitButton.GetComponent<Button>().onClick.AddListener(Close);
+        }
+
+        /// <summary>
+        /// A null message keeps whatever text the panel already shows, so a default message can be
+        /// set in the scene.
+        /// </summary>
+        public void Show(string message = null)
+        {
+            gameObject.SetActive(true);
+
+            if (message != null)
+            {
+                errorMessage.GetComponent<Text>().text = message;
+            }
+        }
+
+        public void Close()
+        {
+            GameImpl gameImpl = FindObjectOfType<GameImpl>();
+            gameImpl.RequestReloadScene();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using BestHTTP;
+using System;
+
+public enum LobbyServiceAPI{
+    LobbyServiceStatus,
+    LobbyLogin,
+    LobbyGameLogin,
+    GetWithdrawalBank,
+    Register
+}
+
+namespace ObvoFen
+{
+    [Serializable]
+    public class ConnectionRequestData{
+        public LobbyServiceAPI serviceApiType;
+        public string serviceApiKey;
+        public string requestMsg = string.Empty;
+        public HTTPRequest request;
+        public IServiceDataResolver resolver;
+        public bool hasConnectionErrorHandling = true;
+        public ResponseDataType responseDataType;
+        public bool hasEnableLogging;
+    }
+}
