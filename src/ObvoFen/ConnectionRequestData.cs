@@ -19,7 +19,7 @@ namespace ObvoFen
         public HTTPRequest request;
         public IServiceDataResolver resolver;
         public bool hasConnectionErrorHandling = true;
-        public ResponseDataType responseDataType;
+        public ServiceResponseDataType responseDataType;
         public bool hasEnableLogging;
     }
 }

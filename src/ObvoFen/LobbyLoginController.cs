@@ -32,7 +32,7 @@ namespace ObvoFen
             LobbyEventManager.Instance.RegisterUnityEvent("core-logout", OnLogout);
             LobbyEventManager.Instance.RegisterUnityEvent("language-changed", OnLanguageSettingChanged);
 
-            if (string.IsNullOrEmpty(LobbyConstant.APP_KEY))
+            if (string.IsNullOrEmpty(Configurations.appKey))
             {
                 Debug.LogError("App key connot be null");
                 return;
@@ -59,7 +59,7 @@ namespace ObvoFen
             lobbyLoginRequest.LoginId = IF_Username.text;
             lobbyLoginRequest.Password = IF_Password.text;
             lobbyLoginRequest.ClientType = LobbyPropertiesManager.Instance.clientType;
-            lobbyLoginRequest.AppKey = LobbyConstant.APP_KEY;
+            lobbyLoginRequest.AppKey = Configurations.appKey;
 
             LobbyServiceManager.Instance.DoConnection(LobbyServiceAPI.LobbyLogin, BestHTTP.HTTPMethods.Post, this, true, lobbyLoginRequest);
         }
@@ -177,12 +177,12 @@ namespace ObvoFen
 
         private void InitUIComponent()
         {
-            string channel = string.Compare(LobbyConstant.APP_KEY, GameConstants.APP_OBVOFEN) == 0 ? "a" :
-                            string.Compare(LobbyConstant.APP_KEY, GameConstants.APP_OBVOFENC) == 0 ? "c" :
-                            string.Compare(LobbyConstant.APP_KEY, GameConstants.APP_OBVOFENCTV) == 0 ? "ct" :
-                            string.Compare(LobbyConstant.APP_KEY, GameConstants.APP_OBVOFENG) == 0 ? "g" : string.Empty;
+            string channel = string.Compare(Configurations.appKey, GameConstants.APP_OBVOFEN) == 0 ? "a" :
+                            string.Compare(Configurations.appKey, GameConstants.APP_OBVOFENC) == 0 ? "c" :
+                            string.Compare(Configurations.appKey, GameConstants.APP_OBVOFENCTV) == 0 ? "ct" :
+                            string.Compare(Configurations.appKey, GameConstants.APP_OBVOFENG) == 0 ? "g" : string.Empty;
 
-            Txt_Version.text = $"Version {LobbyConstant.APP_VERSION}.{LobbyConstant.APP_BUILD} {channel}";
+            Txt_Version.text = $"Version {Configurations.VERSION_STRING}.{Configurations.BUILD_NUMBER} {channel}";
             IF_Username.text = PlayerPrefs.HasKey("epic-username") ? PlayerPrefs.GetString("epic-username") : string.Empty;
             IF_Password.text = PlayerPrefs.HasKey("epic-password") ? PlayerPrefs.GetString("epic-password") : string.Empty;
             TOGGLE_Remember.isOn = PlayerPrefs.HasKey("epic-remember") ? PlayerPrefs.GetInt("epic-remember") == 0 ? false : true : false;
@@ -308,7 +308,7 @@ namespace ObvoFen
 
         private bool IsValidData(string username, string password)
         {
-            if (string.Compare(LobbyConstant.APP_KEY, GameConstants.APP_OBVOFENG) == 0)
+            if (string.Compare(Configurations.appKey, GameConstants.APP_OBVOFENG) == 0)
             {
                 var res = new System.Text.RegularExpressions.Regex("[a-zA-Z0-9._]*@[a-zA-Z0-9]*");
                 var valid = res.Match(username);

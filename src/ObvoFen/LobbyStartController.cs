@@ -325,7 +325,7 @@ namespace ObvoFen
 
 			if (response != null && response.Status == 200) {
 				if (!bool.Parse (response.IsMaintenance)) {
-					Singleton<LobbySceneManager>.Instance.GoToLogin(null);
+					CheckAutoLogin ();
 					return true;
 				} else {
 					Singleton<LobbyPopupManager>.Instance.TriggerPopupPanel (PopupType.WARNING, "MAINTENANCE", string.Empty, "Server under maintenance.\nPlease try again later.", "OK", () => {

@@ -321,7 +321,7 @@ namespace ObvoFen
 						var code = GetQueryStringValue(url, "code");
 
 						LobbyLoadingManager.Instance.ShowLoading(o == "1",
-																 onCallback: () =>
+																 onComplete: () =>
 																 {
 																	 LobbyPropertiesManager.Instance.IsWebArcade = GetQueryStringValue(url, "wa") == "1";
 																	 LobbyLoadingManager.Instance.UpdateProgress(LobbyPropertiesManager.Instance.IsWebArcade ? 0 : .2f);
