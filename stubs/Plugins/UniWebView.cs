@@ -78,6 +78,7 @@ public class UniWebView : MonoBehaviour
     private float clock;
 
     public bool Visible { get; private set; }
+    public string Url => url;
     public Rect Frame { get; set; }
     public float Alpha { get; set; } = 1f;
 

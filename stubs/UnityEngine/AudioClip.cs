@@ -19,6 +19,12 @@ namespace UnityEngine
             this.length = length;
         }
 
+        // A silent clip of the given length, as a scene's placeholder sound.
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip((float)lengthSamples / frequency) { name = name };
+        }
+
         // Duration in seconds of MP3 bytes; 0 when they do not decode.
         internal static float Mp3Length(byte[] data)
         {
