@@ -19,6 +19,7 @@ namespace Player
             Engine.RegisterScene("epic-login", BuildLogin);
             Engine.RegisterScene("epic-webview-lobby", BuildWebviewLobby);
             Engine.RegisterScene("epic-webview-game", BuildWebviewGame);
+            SampleScenes.RegisterGame();
         }
 
         static void BuildStart()

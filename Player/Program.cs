@@ -18,6 +18,7 @@ namespace Player
         static readonly Dictionary<string, (Action register, string firstScene)> Programs = new Dictionary<string, (Action, string)>
         {
             { "obvofen", (ObvoFenScenes.Register, "epic-start") },
+            { "sample", (SampleScenes.Register, "login-scene") },
         };
 
         public static int Main(string[] args)
