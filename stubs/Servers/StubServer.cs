@@ -32,6 +32,7 @@ namespace StubServers
         public int FishPort { get; private set; }
         public string BaseUrl { get; private set; }
         public string HostsSetting { get; private set; }
+        public FishServer Fish { get; private set; }
 
         public static StubServer Start(int httpPort = 0, int fishPort = 0, string serverConfig = "server-config.json")
         {
@@ -39,7 +40,8 @@ namespace StubServers
             server.serverConfig = serverConfig;
             server.LoadData();
             server.Listen(httpPort);
-            server.FishPort = 0;   // the fish game server (fishPort) comes with the fish-games issue
+            server.Fish = FishServer.Start(fishPort, server.IsValidTicket);
+            server.FishPort = server.Fish.Port;
             var hosts = new List<string>();
             foreach (var host in new[] { "cdn.lobby.example", "tcdn.lobby.example", "uat.lobby-service.example", "prod.lobby-service.example" })
             {
@@ -72,6 +74,7 @@ namespace StubServers
         {
             listener?.Close();
             listener = null;
+            Fish?.Dispose();
         }
 
         private void LoadData()

@@ -107,7 +107,7 @@ namespace UnityEngine
                 }
                 return transform;
             }
-            var c = (Component)Activator.CreateInstance(type, true);
+            var c = NewComponent(type);
             Attach(c);
             Engine.Added(c);
             return c;

@@ -109,6 +109,13 @@ namespace UnityEngine
             return null;
         }
 
+        // Unity makes components without calling a constructor that takes arguments.
+        internal static Component NewComponent(Type type)
+        {
+            bool plain = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            return (Component)(plain ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
+        }
+
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = new List<Object>(Find(type, false));
@@ -186,7 +193,7 @@ namespace UnityEngine
             {
                 if (!(c is Transform))
                 {
-                    var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                    var copy = NewComponent(c.GetType());
                     go.Attach(copy);
                     map[c] = copy;
                 }

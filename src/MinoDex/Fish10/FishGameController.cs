@@ -369,7 +369,7 @@ namespace MinoDex.Fish10
 
         public void CleanUp()
         {
-            dataManager.CleanUp();
+            fishingDataManager.CleanUp();
         }
 
         public void CheckPlayerCredit(double credit)

@@ -1,6 +1,7 @@
 using GSLibrary.Arcade.SlotBase;
 using UnityEngine;
 using UnityEngine.UI;
+using MinoDex.Fish;
 
 namespace MinoDex.Fish10
 {
@@ -38,6 +39,29 @@ namespace MinoDex.Fish10
         {
             GameImpl gameImpl = FindObjectOfType<GameImpl>();
             gameImpl.RequestReloadScene();
+        }
+
+        public void ShowDisconnect()
+        {
+            ShowExit("Connection to the game server was lost.");
+        }
+
+        /// <summary>
+        /// Like Show, but the close button then goes back to the lobby instead of reloading. Show
+        /// runs first so that Awake has hooked Close before it is replaced.
+        /// </summary>
+        public void ShowExit(string message)
+        {
+            Show(message);
+            Button button = exitButton.GetComponent<Button>();
+            button.onClick.RemoveAllListeners();
+            button.onClick.AddListener(BackToLobby);
+        }
+
+        private void BackToLobby()
+        {
+            GameImpl gameImpl = FindObjectOfType<GameImpl>();
+            gameImpl.BackToOneS();
         }
     }
 }

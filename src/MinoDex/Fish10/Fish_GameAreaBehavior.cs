@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using MinoDex.Fish5;
 
 namespace MinoDex.Fish10
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using MinoDex.Fish5;
 
 namespace MinoDex.Fish10
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using MinoDex.Fish10;
 
 namespace MinoDex.Fish5
 {
@@ -525,6 +526,18 @@ namespace MinoDex.Fish5
                     this.marker.SetActive(false);
                 }
             }).id;
+        }
+
+        /// <summary>
+        /// Told when the fish leaves play (taken out of the game area or its group timed out). The
+        /// group may still be looping over its fish, so only the lock marker is hidden here.
+        /// </summary>
+        public void NotifyFishRemoved()
+        {
+            if (this.marker != null)
+            {
+                this.marker.SetActive(false);
+            }
         }
     }
 }

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using DG.Tweening;
 using GSLibrary.Common.Connection;
 using GSLibrary.FishingSocket;
-using NetLib;
-using NetLib.TCPSocket;
-using NetLib.TCPSocket.Decoder;
-using NetLib.TCPSocket.Encoder;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using WebSocketSharp;
-using static MinoDex.Fish5.GSGameClient;
+using MinoDex.Fish10;
 
 namespace MinoDex.Fish5
 {
@@ -441,7 +437,7 @@ namespace MinoDex.Fish5
 
         public void CleanUp()
         {
-            this.dataManager.CleanUp();
+            this.fishingDataManager.CleanUp();
         }
 
         public void CheckPlayerCredit(double credit)

@@ -1,0 +1,319 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using MinoDex.Fish5;
+using MinoDex.Fish10;
+
+namespace MinoDex
+{
+    /// <summary>
+    /// The table as both fish games show it: fish groups made from prefabs and moved by the round
+    /// clock, the seats' gun and user views (index seatId - 1), and the effects of a kill.
+    /// </summary>
+    public class PoolView : MonoBehaviour
+    {
+        public GameObject fishHolder;
+        public RouteCollection rc = new RouteCollection();
+        public Dictionary<int, SeatInfo> playerDict = new Dictionary<int, SeatInfo>();
+        public List<GunView> gunList = new List<GunView>();
+        public List<UserView> userList = new List<UserView>();
+        // 0 for the own kills, 1 for others'.
+        public GameObject[] coin;
+        public GameObject[] payoutText;
+        public GameObject coinBurst;
+
+        // A group prefab holds a GroupBehavior and a first child that the fish are put under.
+        public GameObject groupPrefab;
+        // Fish prefabs hold a FishBehavior; a target takes the one of its type, else the first.
+        public GameObject[] fishPrefabs;
+        public Fish_GameAreaBehavior gameArea;
+        // Shown while shooting is off.
+        public GameObject waitObj;
+
+        private List<GroupBehavior> groups = new List<GroupBehavior>();
+        private Dictionary<int, FishBehavior> fishDict = new Dictionary<int, FishBehavior>();
+        private List<GunInfo> guns = new List<GunInfo>();
+        private int playerId;
+        private bool rotateC;
+
+        public bool canShoot { get; private set; }
+
+        public void Init(Fish5.FishGameController controller, List<TargetObject> fishList, List<GunInfo> gunList, List<SeatInfo> seatInfoList, double curGameTime, int playerId)
+        {
+            Init(fishList, gunList, seatInfoList, curGameTime, playerId);
+        }
+
+        public void Init(Fish10.FishGameController controller, List<TargetObject> fishList, List<GunInfo> gunList, List<SeatInfo> seatInfoList, double curGameTime, int playerId)
+        {
+            Init(fishList, gunList, seatInfoList, curGameTime, playerId);
+        }
+
+        private void Init(List<TargetObject> fishList, List<GunInfo> gunInfoList, List<SeatInfo> seatInfoList, double curGameTime, int playerId)
+        {
+            CleanPool();
+            guns = gunInfoList;
+            this.playerId = playerId;
+            playerDict.Clear();
+            for (int i = 0; i < userList.Count; i++)
+            {
+                userList[i].gameObject.SetActive(false);
+                gunList[i].gameObject.SetActive(false);
+            }
+            foreach (SeatInfo seat in seatInfoList)
+            {
+                if (seat.playerId == playerId)
+                {
+                    rotateC = seat.seatId > 2;
+                }
+                ShowSeat(seat);
+            }
+            SpawnGroups(fishList, curGameTime);
+        }
+
+        private void ShowSeat(SeatInfo seat)
+        {
+            playerDict[seat.playerId] = seat;
+            userList[seat.seatId - 1].Show(seat);
+            GunView gun = gunList[seat.seatId - 1];
+            gun.gameObject.SetActive(true);
+            gun.SetBet(seat.betAmount);
+            gun.SetWeapon(GunName(seat.gunType));
+        }
+
+        private string GunName(int gunType)
+        {
+            GunInfo info = guns.Find(g => g.level == gunType);
+            return info != null ? info.name : string.Empty;
+        }
+
+        private GunView GunOf(int playerId)
+        {
+            return playerDict.ContainsKey(playerId) ? gunList[playerDict[playerId].seatId - 1] : null;
+        }
+
+        private void SpawnGroups(List<TargetObject> fishList, double curGameTime)
+        {
+            foreach (TargetObject group in fishList)
+            {
+                GameObject groupObj = Instantiate(groupPrefab);
+                groupObj.SetActive(true);
+                Transform body = groupObj.transform.GetChild(0);
+                for (int i = 0; i < group.targetInfo.Length; i++)
+                {
+                    GameObject fishObj = Instantiate(FishPrefab(group.targetInfo[i].targetType), body);
+                    fishObj.transform.localPosition = new Vector3(-i, (i % 2) * 0.5f, 0);
+                    fishObj.SetActive(true);
+                }
+                GroupBehavior gb = groupObj.GetComponent<GroupBehavior>();
+                groups.Add(gb);
+                gb.SpawnGroup(this, gameArea, group, curGameTime, rotateC);
+            }
+        }
+
+        private GameObject FishPrefab(int targetType)
+        {
+            foreach (GameObject prefab in fishPrefabs)
+            {
+                if (prefab.GetComponent<FishBehavior>().FishType == targetType)
+                {
+                    return prefab;
+                }
+            }
+            return fishPrefabs[0];
+        }
+
+        public void PlayerShootStatus(bool b)
+        {
+            canShoot = b;
+            if (waitObj != null)
+            {
+                waitObj.SetActive(!b);
+            }
+        }
+
+        /// <summary>
+        /// Moves every group to the clock; a group past its time is told and taken away.
+        /// </summary>
+        public void UpdateAllGroup(double curTime)
+        {
+            foreach (GroupBehavior gb in groups.ToArray())
+            {
+                if (gb.SwimGroup(curTime))
+                {
+                    gb.NotifyGroupTimeOut();
+                    RemoveGroup(gb);
+                }
+            }
+        }
+
+        public void UpdateAllGroup(double curTime, double statusSustainTime)
+        {
+            UpdateAllGroup(curTime);
+        }
+
+        public void EndGameGroup()
+        {
+            foreach (GroupBehavior gb in groups.ToArray())
+            {
+                gb.SpeedUpGroupPosition();
+            }
+        }
+
+        public void RoundUpdate(List<TargetObject> fishList, Game curGame)
+        {
+            SpawnGroups(fishList, curGame.curGameTime);
+        }
+
+        public void ReceiveNextBatchFish(List<TargetObject> fishList, Game curGame)
+        {
+            SpawnGroups(fishList, curGame.curGameTime);
+        }
+
+        public void CleanPool()
+        {
+            foreach (GroupBehavior gb in groups)
+            {
+                if (gb != null)
+                {
+                    Destroy(gb.gameObject);
+                }
+            }
+            groups.Clear();
+            fishDict.Clear();
+        }
+
+        public void ResetDict()
+        {
+            fishDict.Clear();
+        }
+
+        public void AddFish(int targetId, FishBehavior fb)
+        {
+            fishDict[targetId] = fb;
+        }
+
+        /// <summary>
+        /// Safe to call twice for one group (a fish can be removed from it twice).
+        /// </summary>
+        public void RemoveGroup(GroupBehavior gb)
+        {
+            if (groups.Remove(gb))
+            {
+                Destroy(gb.gameObject);
+            }
+        }
+
+        public void NotifyFishExitGameArea(FishBehavior fb)
+        {
+            if (fb.fish != null)
+            {
+                fishDict.Remove(fb.fish.targetId);
+            }
+        }
+
+        public void SitInSuccess(SeatInfo info, int seatNum)
+        {
+            rotateC = seatNum > 2;
+            ShowSeat(info);
+        }
+
+        public void OnReceiveTablePlayerLeave(int playerId, int seatId, int status)
+        {
+            playerDict.Remove(playerId);
+            userList[seatId - 1].gameObject.SetActive(false);
+            gunList[seatId - 1].gameObject.SetActive(false);
+        }
+
+        public void UpdateBetAmount(int playerId, int betAmount)
+        {
+            if (playerDict.ContainsKey(playerId))
+            {
+                playerDict[playerId].betAmount = betAmount;
+                GunOf(playerId).SetBet(betAmount);
+            }
+        }
+
+        public void UpdatePlayerCredit(int playerId, double credit)
+        {
+            if (playerDict.ContainsKey(playerId))
+            {
+                playerDict[playerId].credit = credit;
+                userList[playerDict[playerId].seatId - 1].SetCredit(credit);
+            }
+        }
+
+        public void UpdateAllGunMove(GunMove gunMove)
+        {
+            if (playerDict.ContainsKey(gunMove.playerId))
+            {
+                GunOf(gunMove.playerId).Move(gunMove.angle);
+            }
+        }
+
+        public void UpdateAllGunShoot(GunShoot gunShoot)
+        {
+            if (playerDict.ContainsKey(gunShoot.playerId))
+            {
+                GunOf(gunShoot.playerId).Shoot(gunShoot);
+            }
+        }
+
+        public void ReceiveOwnGunShoot(GunShoot gunShoot)
+        {
+            UpdateAllGunShoot(gunShoot);
+        }
+
+        public void UpdateAllGunType(GunTypeChanged gunChanged)
+        {
+            if (playerDict.ContainsKey(gunChanged.playerId))
+            {
+                playerDict[gunChanged.playerId].gunType = gunChanged.gunType;
+                GunOf(gunChanged.playerId).SetWeapon(GunName(gunChanged.gunType));
+            }
+        }
+
+        /// <summary>
+        /// Each killed fish that is still in play dies for its killer; then the killer's credit
+        /// shows the server's total.
+        /// </summary>
+        public void OnFishStatusUpdate(int playerId, int weaponId, double credit, TargetObject.TargetInfo[] deathInfo)
+        {
+            foreach (TargetObject.TargetInfo info in deathInfo)
+            {
+                FishBehavior fb;
+                if (fishDict.TryGetValue(info.targetId, out fb) && fb != null && !fb.isDeath)
+                {
+                    fishDict.Remove(info.targetId);
+                    fb.Death(playerId, info, playerId == this.playerId);
+                }
+            }
+            UpdatePlayerCredit(playerId, credit);
+        }
+
+        public GameObject ReturnPayoutText(int playerId)
+        {
+            return payoutText[playerId == this.playerId ? 0 : 1];
+        }
+
+        public GameObject BurstCoin(int seatIndex)
+        {
+            return coinBurst;
+        }
+
+        public void ShakeEffect()
+        {
+            StartCoroutine(Shake(0.5f));
+        }
+
+        private IEnumerator Shake(float time)
+        {
+            Vector3 home = fishHolder.transform.localPosition;
+            for (float t = 0; t < time; t += Time.deltaTime)
+            {
+                fishHolder.transform.localPosition = home + new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(-0.2f, 0.2f), 0);
+                yield return null;
+            }
+            fishHolder.transform.localPosition = home;
+        }
+    }
+}
