@@ -20,6 +20,7 @@ namespace Player
             Engine.RegisterScene("epic-webview-lobby", BuildWebviewLobby);
             Engine.RegisterScene("epic-webview-game", BuildWebviewGame);
             SampleScenes.RegisterGame();
+            FishScenes.Register();
         }
 
         static void BuildStart()
@@ -39,8 +40,10 @@ namespace Player
             var popups = Wire(core.AddComponent<LobbyPopupManager>());
             popups.parent = Add("PopupLayer", core.transform).transform;
             popups.popupPrefab = Prefab("PopupPanel", prefabs);
-            popups.popupPrefab.AddComponent<CanvasGroup>();
-            Wire(popups.popupPrefab.AddComponent<PopupPanelController>());
+            popups.popupPrefab.AddComponent<RectTransform>();
+            popups.popupPrefab.AddComponent<CanvasGroup>().alpha = 0;
+            // The button's label sits on the button, so `show` names it after the button.
+            Wire(popups.popupPrefab.AddComponent<PopupPanelController>()).btnOkay.gameObject.AddComponent<Text>();
 
             var loading = core.AddComponent<LobbyLoadingManager>();
             loading.defaultHorizontalTexture = new Texture2D(16, 9);
@@ -59,6 +62,9 @@ namespace Player
                 page.CG_Loading.alpha = 0;
                 WireFields(page, page.CG_Loading.transform);
                 page.CG_Confirmation.alpha = 0;
+                page.btnBackLobby.transform.SetParent(page.CG_Confirmation.transform, false);
+                page.btnNo.transform.SetParent(page.CG_Confirmation.transform, false);
+                page.btnCancel.gameObject.SetActive(false);
                 loading.loadingPages.Add(page);
             }
 
@@ -68,6 +74,9 @@ namespace Player
             var canvas = Add("StartCanvas");
             var start = Add<LobbyStartController>("Start", canvas.transform);
             start.CG_Splash.alpha = 0;
+            // The update download panel stays hidden, its install button off, until an update runs.
+            start.updateController.GetComponentInChildren<CanvasGroup>().alpha = 0;
+            start.updateController.GetComponentInChildren<Button>().gameObject.SetActive(false);
             Add<SM_RotateManager>("Logo", canvas.transform);
             Add<ResizeHandler>("SafeArea", canvas.transform);
         }
@@ -78,13 +87,22 @@ namespace Player
             var loginObj = Add("Login", canvas.transform);
             var login = loginObj.AddComponent<LobbyLoginController>();
             login.CG_Login = loginObj.AddComponent<CanvasGroup>();
-            login.registerControl = Add<LobbyRegisterController>("Register", canvas.transform);
+            var register = login.registerControl = Add<LobbyRegisterController>("Register", canvas.transform);
             Wire(login);
             Options(login.DROPDOWN_Language, "English", "中文", "ไทย", "Tiếng Việt");
-            login.registerControl.CG_Register.alpha = 0;
-            login.registerControl.CG_AddBank.alpha = 0;
-            login.registerControl.CG_Done.alpha = 0;
             login.CG_Login.alpha = 0;
+            login.visibleObj.AddComponent<Image>().sprite = Sprite("eye-open");
+            login.invisibleObj.AddComponent<Image>().sprite = Sprite("eye-closed");
+
+            // The register screen's three panels, each holding its own inputs and buttons.
+            Panel(register.CG_Register, register.IF_PhoneNumber, register.IF_Password, register.IF_ConfirmPassword,
+                register.Nudge_PhoneNumber, register.Nudge_Password, register.Nudge_ConfirmPassword,
+                register.passwordVisibleObj, register.passwordInvisibleObj, register.confirmPasswordVisibleObj, register.confirmPasswordInvisibleObj,
+                register.BTN_PasswordVisibility, register.BTN_ConfirmPasswordVisibility, register.BTN_Next, register.BTN_Login);
+            Panel(register.CG_AddBank, register.IF_AccountNumber, register.IF_FirstName, register.IF_LastName,
+                register.Nudge_AccountNumber, register.Nudge_FirstName, register.Nudge_LastName,
+                register.BTN_Back, register.BTN_Continue, register.TG_Bonus, register.DD_Banks);
+            Panel(register.CG_Done, register.TXT_Username, register.TXT_Password, register.BTN_Deposit, register.BTN_Enter);
 
             var title = Add("Title", loginObj.transform).AddComponent<Text>();
             var localize = title.gameObject.AddComponent<UITextLocalize>();
@@ -96,6 +114,20 @@ namespace Player
             logo.def_en_sprite = Sprite("logo-en");
             logo.def_zh_sprite = Sprite("logo-zh");
             logo.def_th_sprite = Sprite("logo-th");
+        }
+
+        // Moves a panel's parts under it (hidden, as the panel starts); nudges and eye icons are images.
+        static void Panel(CanvasGroup panel, params Object[] parts)
+        {
+            panel.alpha = 0;
+            foreach (var part in parts)
+            {
+                if (part is GameObject icon)
+                {
+                    icon.AddComponent<Image>().sprite = Sprite(icon.name.StartsWith("Nudge") ? "nudge" : icon.name.Contains("Invisible") ? "eye-closed" : "eye-open");
+                }
+                (part as GameObject ?? ((Component)part).gameObject).transform.SetParent(panel.transform, false);
+            }
         }
 
         static void BuildWebviewLobby()

@@ -19,6 +19,9 @@ namespace Player
         {
             { "obvofen", (ObvoFenScenes.Register, "epic-start") },
             { "sample", (SampleScenes.Register, "login-scene") },
+            { "target-url", (TargetUrlScene.Register, "target-url") },
+            { "Fish5", (() => FishScenes.Standalone("Fish5", "1005"), "Fish5") },
+            { "Fish10", (() => FishScenes.Standalone("Fish10", "1010"), "Fish10") },
         };
 
         public static int Main(string[] args)
@@ -83,18 +86,22 @@ namespace Player
                         webView.EvaluateJavaScript(arg, payload => result = payload.resultCode == "0" ? payload.data : "error: " + payload.data);
                         return "page: " + result;
                     }
+                case "network":
+                    // The device's network switch: `network off` makes the internet unreachable.
+                    Application.internetReachability = arg == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+                    return "network " + (arg == "off" ? "off" : "on");
                 case "show":
                     return Show();
                 case "":
                     return string.Empty;
                 default:
-                    return "commands: tap NAME, type NAME TEXT, pick NAME INDEX, page JS, show, quit";
+                    return "commands: tap NAME, type NAME TEXT, pick NAME INDEX, page JS, network on|off, show, quit";
             }
         }
 
         static string Tap(string name)
         {
-            var target = SceneKit.Find(name).LastOrDefault();
+            var target = Shown(SceneKit.Find(name)).LastOrDefault();
             if (target == null) return "nothing named " + name;
             var button = target.GetComponent<Button>();
             if (button != null)
@@ -114,12 +121,18 @@ namespace Player
 
         static T Last<T>(string name) where T : Component
         {
-            return SceneKit.Find(name).Select(go => go.GetComponent<T>()).LastOrDefault(c => c != null);
+            return Shown(SceneKit.Find(name)).Select(go => go.GetComponent<T>()).LastOrDefault(c => c != null);
+        }
+
+        // Objects a player sees come last, so a name on a shown panel wins over the same name on a hidden one.
+        static IEnumerable<GameObject> Shown(IEnumerable<GameObject> objects)
+        {
+            return objects.OrderBy(go => Visible(go.transform));
         }
 
         /// <summary>
-        /// The scene, the texts a player would see (not under a faded-out panel), the popups and
-        /// the web view.
+        /// The scene, the texts, input fields, images and controls a player would see (not under a
+        /// faded-out panel), the popups and the web view.
         /// </summary>
         public static string Show()
         {
@@ -131,6 +144,31 @@ namespace Player
                     lines.Add(text.name + ": " + text.text.Replace("\n", " "));
                 }
             }
+            foreach (var field in UnityEngine.Object.FindObjectsOfType(typeof(InputField)).Cast<InputField>())
+            {
+                if (!string.IsNullOrEmpty(field.text) && Visible(field.transform))
+                {
+                    lines.Add(field.name + ": " + (field.contentType == InputField.ContentType.Password ? new string('*', field.text.Length) : field.text));
+                }
+            }
+            foreach (var image in UnityEngine.Object.FindObjectsOfType(typeof(Image)).Cast<Image>())
+            {
+                if (image.sprite != null && Visible(image.transform))
+                {
+                    lines.Add(image.name + ": [" + image.sprite.name + "]");
+                }
+            }
+            foreach (var image in UnityEngine.Object.FindObjectsOfType(typeof(RawImage)).Cast<RawImage>())
+            {
+                if (image.texture != null && Visible(image.transform))
+                {
+                    lines.Add(image.name + ": [" + image.texture.width + "x" + image.texture.height + " picture]");
+                }
+            }
+            var controls = UnityEngine.Object.FindObjectsOfType(typeof(Selectable)).Cast<Selectable>()
+                .Where(c => !(c is InputField) && Visible(c.transform))
+                .Select(c => c.name + (c is Toggle toggle ? (toggle.isOn ? " (on)" : " (off)") : ""));
+            lines.Add("controls: " + string.Join(", ", controls));
             foreach (var webView in UnityEngine.Object.FindObjectsOfType(typeof(UniWebView)).Cast<UniWebView>())
             {
                 lines.Add("webview " + (webView.Visible ? "shown" : "hidden") + ": " + webView.Url);

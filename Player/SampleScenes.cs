@@ -15,6 +15,7 @@ namespace Player
         {
             Engine.RegisterScene("login-scene", BuildLogin);
             RegisterGame();
+            FishScenes.Register();
         }
 
         /// <summary>
@@ -30,7 +31,13 @@ namespace Player
             var lobbyObj = Add("SampleLobby");
             lobbyObj.tag = "GameMetadata";
             var lobby = lobbyObj.AddComponent<SampleLobbyManager>();
-            lobby.gameInfo.Add(new GameInfo { GameCode = "1009", GameSceneName = "SampleGame" });
+            // 9999 is a game the lobby service does not know (it answers 4002).
+            foreach (var code in new[] { "1009", "1011", "9999" })
+            {
+                lobby.gameInfo.Add(new GameInfo { GameCode = code, GameSceneName = "SampleGame" });
+            }
+            lobby.gameInfo.Add(new GameInfo { GameCode = "1005", GameSceneName = "Fish5" });
+            lobby.gameInfo.Add(new GameInfo { GameCode = "1010", GameSceneName = "Fish10" });
             Wire(lobby);
             var login = Add<Button>("btnLogin", lobbyObj.transform);
             login.onClick.AddListener(lobby.OnLoginButtonClicked);

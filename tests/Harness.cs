@@ -70,6 +70,26 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The lobby app started and a player logged in, on the ready web lobby page.
+        /// </summary>
+        public static Harness InLobby(string id = "demo01", string serverConfig = "server-config.json")
+        {
+            var app = new Harness(serverConfig).Start(Player.ObvoFenScenes.Register, "epic-start");
+            app.LogIn(id);
+            return app;
+        }
+
+        public void LogIn(string id)
+        {
+            Until(() => Scene == "epic-login", "the login scene");
+            Do("type IF_Username " + id);
+            Do("type IF_Password " + (id == "demo02" ? "pass5678" : "pass1234"));
+            Frames(20);
+            Do("tap BTN_Login");
+            Until(() => Logged("obvofen://gameReady"), "the lobby page");
+        }
+
         public void Frames(int count)
         {
             for (int i = 0; i < count; i++)

@@ -169,7 +169,7 @@ namespace ObvoFen
                         curGame.OnNewTicketArrived(responseStatus, responseGameTicket);
                     }
 
-                    // Set by Init when the same game instance calls it again; the game is
+                    // Set by Init when a game calls it while one is set; the game is
                     // re-initialized only after the fresh ticket is stored.
                     if (isReloadScene)
                     {
@@ -251,13 +251,15 @@ namespace ObvoFen
         #region IGameHelper implementation
 
         /// <summary>
-        /// Same game instance calling again means a reload: fetch a new ticket first and initialize
-        /// after it arrives. A new instance is stored and initialized with the current ticket.
+        /// A game calling while one is set (ReloadScene keeps curGame) means a reload: store it, fetch
+        /// a new ticket first and initialize after it arrives. Otherwise it is stored and initialized
+        /// with the current ticket.
         /// </summary>
         public void Init(string gameId, IGame game)
         {
-            if (curGame != null && curGame == game)
+            if (curGame != null)
             {
+                curGame = game;
                 isReloadScene = true;
                 RequestGameTicket();
             }
@@ -359,7 +361,7 @@ namespace ObvoFen
         }
 
         /// <summary>
-        /// Reloads the active scene while curGame stays set, so when the same game calls Init again
+        /// Reloads the active scene while curGame stays set, so when the reloaded game calls Init
         /// it takes the reload path and requests a new ticket.
         /// </summary>
         public void ReloadScene()

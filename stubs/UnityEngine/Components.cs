@@ -4,7 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    // A device stand-in: nothing is heard; isPlaying stays true while the clip's length has not elapsed in game time.
+    // A device stand-in: nothing is heard; a one-shot is logged with the volume it would sound at; isPlaying stays true
+    // while the clip's length has not elapsed in game time.
     public class AudioSource : Behaviour
     {
         bool playingLoop;
@@ -41,6 +42,7 @@ namespace UnityEngine
             if (oneShot != null)
             {
                 playingUntil = Math.Max(playingUntil, Time.time + oneShot.length);
+                Debug.Log("[Audio] " + oneShot.name + " at volume " + volume * volumeScale);
             }
         }
 

@@ -38,10 +38,6 @@ namespace Tests.Rules
             using (var app = new Harness().Start(ObvoFenScenes.Register, "epic-start"))
             {
                 app.Frames(1);
-                // Work-around: the Player's popup prefab has no RectTransform and its button no label yet.
-                var popup = Singleton<LobbyPopupManager>.Instance.popupPrefab;
-                popup.AddComponent<RectTransform>();
-                popup.GetComponent<PopupPanelController>().btnOkay.gameObject.AddComponent<Text>();
                 if (int.TryParse(code, out int index))
                 {
                     LobbySettingManager.Instance.SetLanguage(index);

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Reflection;
+using ObvoFen;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Web
+{
+    public class LobbyPageTests
+    {
+        internal static UniWebView Page => UnityEngine.Object.FindObjectOfType<UniWebView>();
+
+        internal static PopupPanelController Popup => UnityEngine.Object.FindObjectOfType<PopupPanelController>();
+
+        internal static LoadingPageComponent Loading(int index = 0) => LobbyLoadingManager.Instance.loadingPages[index];
+
+        [Fact]
+        public void The_ready_page_starts_its_music_from_the_cdn_cached_with_a_fade_and_the_server_delay()
+        {
+            using (var app = Harness.InLobby())
+            {
+                var music = UnityEngine.Object.FindObjectOfType<LobbyAudioManager>().GetComponent<AudioSource>();
+                app.Until(() => music.isPlaying, "the music");
+                var first = music.clip;
+                float started = Time.time;
+                Assert.True(music.volume < 1, "the music fades in");
+                app.Until(() => music.volume == 1, "the fade to the music volume");
+                app.Until(() => !music.isPlaying, "the end of the first track");
+                app.Until(() => music.isPlaying, "the next track", 30);
+                Assert.True(Time.time - started >= first.length + 5, "the next track waits the server's BgmDelay");
+                foreach (var name in new[] { "lobby1.mp3", "lobby2.mp3", "lobby3.mp3" })
+                {
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data", "bgm", name)),
+                        File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "bgm", name)));
+                }
+            }
+        }
+
+        [Fact]
+        public void Progress_from_the_page_brings_the_loading_page_back_until_ready()
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Until(() => Loading().CG_Loading.alpha == 0, "the loading page to go");
+                app.Do("page progress(0.5)");
+                app.Frames(1);
+                Assert.Equal(1, Loading().CG_Loading.alpha);
+                app.Do("page gameReady()");
+                app.Until(() => Loading().CG_Loading.alpha == 0, "the loading page to go again");
+            }
+        }
+
+        [Fact]
+        public void A_loading_error_offers_retry_which_reloads_the_page_and_hands_back_the_transfer_string()
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Do("page transfer({coins: 5})");
+                app.Do("page loadingError()");
+                app.Frames(10);
+                Assert.True(app.Shows("txtErrorCode: 8001"));
+                Assert.True(app.Shows("btnOkay: RETRY"));
+                app.Logs.Clear();
+                app.Do("tap btnOkay");
+                app.Until(() => app.Logged("obvofen://gameReady"), "the reloaded page");
+                Assert.True(app.Logged("[lobby page] setT {\"coins\":5}"));
+                Assert.Null(Popup);
+            }
+        }
+
+        [Fact]
+        public void Settings_from_the_page_turn_music_and_sounds_on_and_off_and_change_the_language()
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Do("page settings(0, 1, 'en-us')");
+                app.Frames(2);
+                Assert.Equal((0f, 1f, "en-us"), (LobbySettingManager.Instance.GetBgmVolume(), LobbySettingManager.Instance.GetSfxVolume(), LobbySettingManager.Instance.GetLanguageString()));
+                app.Do("page settings(1, 0, 'zh-cn')");
+                app.Frames(2);
+                Assert.Equal((1f, 0f, "zh-cn"), (LobbySettingManager.Instance.GetBgmVolume(), LobbySettingManager.Instance.GetSfxVolume(), LobbySettingManager.Instance.GetLanguageString()));
+            }
+        }
+
+        [Fact]
+        public void An_error_code_shows_its_lobby_error_and_OK_goes_to_login()
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Do("page settings(null, null, 'en-us')");
+                app.Do("page error(4000)");
+                app.Frames(10);
+                Assert.True(app.Shows("txtErrorTitle: Session expired"));
+                Assert.True(app.Shows("txtErrorMessage: Your session has expired. Please log in again."));
+                app.Do("tap btnOkay");
+                app.Until(() => app.Scene == "epic-login", "the login scene");
+                app.Until(() => Popup == null, "the popup to close");
+            }
+        }
+
+        [Theory]
+        [InlineData("error()")]
+        [InlineData("error(123456)")]
+        public void An_error_without_a_listed_code_only_shows_the_page(string js)
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Do("page " + js);
+                app.Frames(20);
+                Assert.Null(Popup);
+                Assert.Equal(("epic-webview-lobby", true, 0f), (app.Scene, Page.Visible, Page.Frame.y));
+            }
+        }
+
+        [Fact]
+        public void Links_debug_text_and_copies_reach_the_device()
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Do("page launchurl('https://example.org/promo?id=7')");
+                app.Do("page debug('hello')");
+                app.Do("page copy('ABC123')");
+                app.Frames(2);
+                Assert.True(app.Logged("[Application] OpenURL https://example.org/promo?id=7"));
+                Assert.True(app.Logged("[CocosDebug] hello"));
+                Assert.True(app.Logged("[Android] com.solbelix.clipboard.Helper.copyTextToClipboard(com.unity3d.player.UnityPlayer.currentActivity, ABC123)"));
+            }
+        }
+
+        [Theory]
+        [InlineData("redirect(0, 0)", false, false)]
+        [InlineData("redirect(1, 0)", true, false)]
+        [InlineData("redirect(0, 1)", false, true)]
+        [InlineData("redirect(1, 0, null)", false, false)]
+        public void A_redirect_opens_the_web_game(string js, bool portrait, bool arcade)
+        {
+            using (var app = Harness.InLobby())
+            {
+                string token = Page.Url.Split("token=")[1].Split('&')[0];
+                app.Do("page " + js);
+                app.Until(() => app.Scene == "epic-webview-game" && Page.Url != null, "the game page");
+                Assert.Equal(app.Server.BaseUrl + "web/game/index.html?token=" + token + "&wa=" + (arcade ? 1 : 0) + "&cid=2&lang=th-th&bgm=1&sfx=1", Page.Url);
+                Assert.Equal((portrait, !portrait, arcade), (LobbyPropertiesManager.Instance.IsPortrait, Screen.autorotateToLandscapeLeft, LobbyPropertiesManager.Instance.IsWebArcade));
+            }
+        }
+
+        [Fact]
+        public void Launch_hands_the_game_code_token_and_service_url_to_the_game_manager()
+        {
+            using (var app = Harness.InLobby())
+            {
+                string token = Page.Url.Split("token=")[1].Split('&')[0];
+                app.Do("page launch(1009)");
+                app.Frames(1);
+                Assert.Null(Page);
+                var launch = (LaunchInfo)typeof(LobbyP8GameManager).GetField("launchInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LobbyP8GameManager.Instance);
+                Assert.Equal(("1009", token, app.Server.BaseUrl + "MobileLobby/GameLogin"), (launch.gameCode, launch.token, launch.serviceUrl));
+                Assert.Equal(launch.serviceUrl, LobbyServiceURL.Instance.ReconnectUrl);
+            }
+        }
+
+        [Fact]
+        public void Logout_goes_back_to_login()
+        {
+            using (var app = Harness.InLobby())
+            {
+                app.Do("page logout()");
+                app.Until(() => app.Scene == "epic-login", "the login scene");
+            }
+        }
+    }
+}
