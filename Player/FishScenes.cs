@@ -54,7 +54,7 @@ namespace Player
         static void Build(bool fish10, string ticket)
         {
             // The lobby bridge and the connection to the table, each on its own object.
-            Add<GameImpl>("GameImpl");
+            var gameImpl = Add<GameImpl>("GameImpl");
             var data = Add("FishDataManager");
             var dataManager = fish10 ? (FishDataManager)data.AddComponent<MinoDex.Fish10.FishDataManager>() : data.AddComponent<MinoDex.Fish5.FishDataManager>();
             dataManager.ticket = ticket;
@@ -65,13 +65,17 @@ namespace Player
             var group = Prefab("Group", prefabs.transform);
             group.AddComponent<MinoDex.Fish10.GroupBehavior>().specialAnim = new Animator[0];
             Add("Body", group.transform).AddComponent<Animator>();
+            // Small fish 1-5, big fish 16-20, the drill, laser and bomb fish; each with its lock marker, its stun
+            // overlay and, as special effect 0, the mark of a stun fish.
             var fishPrefabs = new List<GameObject>();
-            for (int type = 1; type <= 5; type++)
+            foreach (int type in new[] { 1, 2, 3, 4, 5, 16, 17, 18, 19, 20, 201, 202, 203 })
             {
                 var fish = Prefab("Fish" + type, prefabs.transform);
                 var behavior = fish.AddComponent<MinoDex.Fish5.FishBehavior>();
                 Set(behavior, "fishType", type);
-                behavior.specialEffectObj = new GameObject[0];
+                behavior.marker = Label(Add("marker", fish.transform), "Locked");
+                behavior.stunEffect = Label(Add("stunEffect", fish.transform), "Stunned");
+                behavior.specialEffectObj = new[] { Label(Add("stunFish", fish.transform), "Stun fish") };
                 var body = Add("Body", fish.transform);
                 body.tag = "Fish";
                 body.AddComponent<SpriteRenderer>().sprite = Sprite("fish-" + type);
@@ -124,16 +128,34 @@ namespace Player
             var reconnect = Label(Add("reconnectObj", canvas), "Reconnecting");
             reconnect.SetActive(false);
 
+            // The player's buttons: the gun's (bet, weapon, a shot at the nearest fish), the way back to the lobby and
+            // the settings.
+            Tap("shootButton", canvas, () => pool.ShootNearest(false));
+            Tap("lobbyButton", canvas, gameImpl.BackToOneS);
+            Tap("musicButton", canvas, () => gameImpl.SetMusicValume(gameImpl.musicVolume > 0 ? 0 : 1));
+            Tap("sfxButton", canvas, () => gameImpl.SetSfxValume(gameImpl.sfxVolume > 0 ? 0 : 1));
+            Tap("englishButton", canvas, () => gameImpl.SetLanguage(0));
+            Tap("chineseButton", canvas, () => gameImpl.SetLanguage(1));
+
             // The controller registers with the data manager only under an object named "Game".
             var controllerObj = Add("FishGameController", Add("Game").transform);
             Component controller;
             if (fish10)
             {
-                controller = controllerObj.AddComponent<MinoDex.Fish10.FishGameController>();
+                var fish10Controller = controllerObj.AddComponent<MinoDex.Fish10.FishGameController>();
+                Tap("betUpButton", canvas, () => fish10Controller.PlayerChangeBetAmount(1));
+                Tap("betDownButton", canvas, () => fish10Controller.PlayerChangeBetAmount(-1));
+                Tap("weaponButton", canvas, fish10Controller.PlayerChangeWeapon);
+                controller = fish10Controller;
             }
             else
             {
-                controller = controllerObj.AddComponent<MinoDex.Fish5.FishGameController>();
+                var fish5Controller = controllerObj.AddComponent<MinoDex.Fish5.FishGameController>();
+                Tap("betUpButton", canvas, () => fish5Controller.PlayerChangeBetAmount(1));
+                Tap("betDownButton", canvas, () => fish5Controller.PlayerChangeBetAmount(-1));
+                Tap("weaponButton", canvas, fish5Controller.PlayerChangeWeapon);
+                Tap("slashButton", canvas, () => pool.ShootNearest(true));
+                controller = fish5Controller;
                 var changeMap = Label(Add("changeMapMessage", canvas), "The map changes soon");
                 changeMap.SetActive(false);
                 Set(controller, "changeMapMessage", changeMap);
@@ -151,6 +173,11 @@ namespace Player
         {
             go.AddComponent<Text>().text = text;
             return go;
+        }
+
+        static void Tap(string name, Transform parent, UnityEngine.Events.UnityAction action)
+        {
+            Add(name, parent).AddComponent<Button>().onClick.AddListener(action);
         }
 
         static GameObject Art(GameObject go)

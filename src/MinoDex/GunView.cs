@@ -4,13 +4,21 @@ using UnityEngine.UI;
 namespace MinoDex
 {
     /// <summary>
-    /// One seat's gun: its turn, bet and weapon as texts. The pool view hands it out by seat.
+    /// One seat's gun: its turn, bet and weapon as texts. The pool view hands it out by seat. A drill
+    /// or laser won from a fish is the weapon of the gun's next shot.
     /// </summary>
     public class GunView : MonoBehaviour
     {
         public GameObject gunObj;
         public Text betText;
         public Text weaponText;
+
+        // Set by the pool view, which plays a special fish's effect and a bomb.
+        internal PoolView pool;
+        private string gunName = string.Empty;
+
+        // 201 drill, 202 laser, or 0: the gun itself.
+        public int special { get; private set; }
 
         public void SetBet(int betAmount)
         {
@@ -19,7 +27,8 @@ namespace MinoDex
 
         public void SetWeapon(string weaponName)
         {
-            weaponText.text = weaponName;
+            gunName = weaponName;
+            Equip(special);
         }
 
         public void Move(float angle)
@@ -27,29 +36,45 @@ namespace MinoDex
             gunObj.transform.localRotation = Quaternion.Euler(0f, 0f, angle);
         }
 
+        /// <summary>
+        /// A special weapon goes with the one shot.
+        /// </summary>
         public void Shoot(GunShoot gunShoot)
         {
             Move(gunShoot.angle);
+            Equip(0);
         }
 
+        /// <summary>
+        /// Special type 10 is the stun fish.
+        /// </summary>
         public void SendSpecialFish(int specialType)
         {
-            SetWeapon("Special " + specialType);
+            if (specialType == 10)
+            {
+                pool.Stun();
+            }
         }
 
         public void EquipDrill()
         {
-            SetWeapon("Drill");
+            Equip(201);
         }
 
         public void EquipLaserGun()
         {
-            SetWeapon("Laser");
+            Equip(202);
         }
 
         public void PreBombExplose(Vector3 position, int param)
         {
-            SetWeapon("Bomb " + param);
+            pool.Explode(this, position, param);
+        }
+
+        private void Equip(int weapon)
+        {
+            special = weapon;
+            weaponText.text = weapon == 201 ? "Drill" : weapon == 202 ? "Laser" : gunName;
         }
     }
 }

@@ -8,7 +8,8 @@ namespace MinoDex
 {
     /// <summary>
     /// The table as both fish games show it: fish groups made from prefabs and moved by the round
-    /// clock, the seats' gun and user views (index seatId - 1), and the effects of a kill.
+    /// clock, the seats' gun and user views (index seatId - 1), the own gun's shots through the
+    /// controller, and the effects of a kill.
     /// </summary>
     public class PoolView : MonoBehaviour
     {
@@ -35,16 +36,31 @@ namespace MinoDex
         private List<GunInfo> guns = new List<GunInfo>();
         private int playerId;
         private bool rotateC;
+        // The controller's calls for the own gun; Fish5 also has the slash shot and the stun clock.
+        private System.Action<GunMove> moveGun;
+        private System.Action<GunShoot> shootGun;
+        private System.Action<GunShoot> slashGun;
+        private System.Action<int[], int, long> sendHits;
+        private System.Action stunClock;
+        private int stunTween;
 
         public bool canShoot { get; private set; }
 
         public void Init(Fish5.FishGameController controller, List<TargetObject> fishList, List<GunInfo> gunList, List<SeatInfo> seatInfoList, double curGameTime, int playerId)
         {
+            moveGun = controller.UpdateOwnGunMove;
+            shootGun = controller.UpdateOwnGunShoot;
+            slashGun = shot => controller.UpdateSlashGunShoot(shot);
+            sendHits = controller.UpdateHitedFishes;
+            stunClock = controller.EnableStunEffect;
             Init(fishList, gunList, seatInfoList, curGameTime, playerId);
         }
 
         public void Init(Fish10.FishGameController controller, List<TargetObject> fishList, List<GunInfo> gunList, List<SeatInfo> seatInfoList, double curGameTime, int playerId)
         {
+            moveGun = controller.UpdateOwnGunMove;
+            shootGun = controller.UpdateOwnGunShoot;
+            sendHits = controller.UpdateHitedFishes;
             Init(fishList, gunList, seatInfoList, curGameTime, playerId);
         }
 
@@ -75,6 +91,7 @@ namespace MinoDex
             playerDict[seat.playerId] = seat;
             userList[seat.seatId - 1].Show(seat);
             GunView gun = gunList[seat.seatId - 1];
+            gun.pool = this;
             gun.gameObject.SetActive(true);
             gun.SetBet(seat.betAmount);
             gun.SetWeapon(GunName(seat.gunType));
@@ -298,6 +315,95 @@ namespace MinoDex
         public GameObject BurstCoin(int seatIndex)
         {
             return coinBurst;
+        }
+
+        /// <summary>
+        /// The own gun's shot at the fish in the game area nearest to it: the gun turns to the fish
+        /// and locks it, the shot goes out (Fish5's slash shot as a slash) and, as it hits, the fish
+        /// flashes and the hit goes out with the gun's weapon: a drill or laser, else its gun type.
+        /// </summary>
+        public void ShootNearest(bool slash)
+        {
+            GunView gun = GunOf(playerId);
+            if (!canShoot || gun == null)
+            {
+                return;
+            }
+            FishBehavior target = null;
+            foreach (FishBehavior fb in gameArea.GetFishBehavior.Values)
+            {
+                if (fb != null && (target == null || Distance(fb, gun.transform.position) < Distance(target, gun.transform.position)))
+                {
+                    target = fb;
+                }
+            }
+            if (target == null)
+            {
+                return;
+            }
+            Vector2 aim = target.transform.position - gun.transform.position;
+            float angle = (aim.x > 0 ? -1 : 1) * Vector2.Angle(Vector2.up, aim);
+            target.EnableLockIcon();
+            gun.Move(angle);
+            moveGun(new GunMove { angle = angle });
+            GunShoot shot = new GunShoot { angle = angle };
+            (slash ? slashGun : shootGun)(shot);
+            target.HitFishEffect();
+            sendHits(new[] { target.fish.targetId }, gun.special != 0 ? gun.special : playerDict[playerId].gunType, shot.shootId);
+        }
+
+        private static float Distance(Component fish, Vector3 position)
+        {
+            return ((Vector2)(fish.transform.position - position)).magnitude;
+        }
+
+        /// <summary>
+        /// A bomb won by the own gun hits every fish in the game area within its radius.
+        /// </summary>
+        public void Explode(GunView gun, Vector3 position, int radius)
+        {
+            List<int> hit = new List<int>();
+            foreach (KeyValuePair<int, FishBehavior> pair in gameArea.GetFishBehavior)
+            {
+                if (pair.Value != null && Distance(pair.Value, position) <= radius)
+                {
+                    hit.Add(pair.Key);
+                }
+            }
+            if (gun == GunOf(playerId) && hit.Count > 0)
+            {
+                sendHits(hit.ToArray(), 203, 0);
+            }
+        }
+
+        /// <summary>
+        /// A stun fish's death freezes the fish in play for 10 s; Fish5's clock also holds its groups.
+        /// Another stun starts the 10 s again.
+        /// </summary>
+        public void Stun()
+        {
+            if (stunClock != null)
+            {
+                stunClock();
+            }
+            foreach (FishBehavior fb in fishDict.Values)
+            {
+                if (fb != null)
+                {
+                    fb.EnableStunEffect();
+                }
+            }
+            LeanTween.cancel(stunTween);
+            stunTween = LeanTween.delayedCall(gameObject, 10f, () =>
+            {
+                foreach (FishBehavior fb in fishDict.Values)
+                {
+                    if (fb != null)
+                    {
+                        fb.DisableStunEffect();
+                    }
+                }
+            }).id;
         }
 
         public void ShakeEffect()

@@ -7,7 +7,8 @@
 //   gunType   {gun:{gunType}}                  -> gunType to all
 //   gunMove   {move:{angle}}                   -> gunMove to the others
 //   gunShoot  {shoot:{shootId, angle}, slash}  costs the bet -> gunShoot to all, then credit to all
-//   hit       {fishes:[targetId], weaponType, shootId}  during play each live fish on screen dies with KillChance
+//   hit       {fishes:[targetId], weaponType, shootId}  during play each live fish on screen dies with KillChance,
+//                                              or surely when weaponType is a special weapon (201-203)
 // server -> client
 //   connected {playerId, username, credit}
 //   joinReject {message}                       bad ticket; the connection is then closed
@@ -28,7 +29,10 @@
 //   fishDeath {playerId, weaponId, credit, deathInfo:[target with payout]}
 // game   = {curGameTime, maxGameTime, mapId (0-2), roundId (-1 between games), statusSustainTime (s left in the phase)}
 // fish   = [{pathId ("R_1".."R_8", see RouteCollection), spawnTime, sustainTime, targetInfo:[target]}], game seconds
-// target = {targetId, targetType (1-5), lifePoint, specialType, specialParam, payout}
+// target = {targetId, targetType, lifePoint, specialType, specialParam, payout}; targetType is drawn from TargetTypes:
+//          1-5 small and 16-20 big fish pay bet x 2 x type, 201 drill, 202 laser and 203 bomb pay nothing but give
+//          their weapon; specialType 10 (a share StunChance of the fish) is a stun fish, else 0; a bomb's specialParam
+//          is [0, 0, 3], the third its blast radius in game units
 // seat   = {seatId (1..Seats), playerId, username, credit, betAmount, gunType}
 //
 // A game, in seconds (the settings below; set them before the first join, which starts the table):
@@ -67,6 +71,7 @@ namespace StubServers
         {
             public int Id;
             public int Type;
+            public int Special;
             public bool Alive = true;
         }
 
@@ -103,6 +108,8 @@ namespace StubServers
         public int Seats { get; set; } = 4;
         public double StartCredit { get; set; } = 1000;
         public double KillChance { get; set; } = 0.3;
+        public int[] TargetTypes { get; set; } = { 1, 2, 3, 4, 5, 1, 2, 3, 4, 5, 16, 17, 18, 19, 20, 201, 202, 203 };
+        public double StunChance { get; set; } = 0.05;
 
         public static FishServer Start(int port, Func<string, bool> isValidTicket)
         {
@@ -131,6 +138,18 @@ namespace StubServers
                     Hangup(p);
                     players.Remove(p);
                     Broadcast(new { type = "leave", seatId = p.Seat, playerId = p.Id, status = 0 });
+                }
+            }
+        }
+
+        // Ends the player's connection with no message, as a lost network would.
+        public void Drop(int playerId)
+        {
+            lock (gate)
+            {
+                foreach (Player p in players.Where(p => p.Id == playerId))
+                {
+                    Hangup(p);
                 }
             }
         }
@@ -276,7 +295,7 @@ namespace StubServers
                 var group = new Group { PathId = "R_" + random.Next(1, 9), Spawn = from + span * i / count, Sustain = sustain };
                 for (int n = random.Next(1, 4); n > 0; n--)
                 {
-                    group.Targets.Add(new Target { Id = ++nextTargetId, Type = random.Next(1, 6) });
+                    group.Targets.Add(new Target { Id = ++nextTargetId, Type = TargetTypes[random.Next(TargetTypes.Length)], Special = random.NextDouble() < StunChance ? 10 : 0 });
                 }
                 made.Add(group);
             }
@@ -372,10 +391,11 @@ namespace StubServers
             }
         }
 
-        // Each live fish on screen that was hit dies with KillChance and pays bet x 2 x its type.
+        // Each live fish on screen that was hit dies with KillChance (a special weapon's hit kills) and pays its payout.
         private void Hit(Player p, JsonNode m)
         {
             double t = Now();
+            double chance = Num(m["weaponType"]) > 200 ? 1 : KillChance;
             var dead = new List<object>();
             foreach (JsonNode id in m["fishes"]?.AsArray() ?? new JsonArray())
             {
@@ -383,10 +403,10 @@ namespace StubServers
                 {
                     foreach (Target target in g.Targets.Where(x => x.Alive && x.Id == (int)Num(id)))
                     {
-                        if (random.NextDouble() < KillChance)
+                        if (random.NextDouble() < chance)
                         {
                             target.Alive = false;
-                            double payout = p.Bet * 2 * target.Type;
+                            double payout = target.Type > 200 ? 0 : p.Bet * 2 * target.Type;
                             p.Credit += payout;
                             dead.Add(TargetJson(target, payout));
                         }
@@ -425,7 +445,8 @@ namespace StubServers
 
         private static object TargetJson(Target target, double payout)
         {
-            return new { targetId = target.Id, targetType = target.Type, lifePoint = target.Alive ? 1 : 0, specialType = 0, specialParam = (int[])null, payout = payout };
+            int[] param = target.Type == 203 ? new[] { 0, 0, 3 } : null;
+            return new { targetId = target.Id, targetType = target.Type, lifePoint = target.Alive ? 1 : 0, specialType = target.Special, specialParam = param, payout = payout };
         }
 
         private static object SeatJson(Player p)

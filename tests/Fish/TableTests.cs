@@ -14,7 +14,7 @@ namespace Tests.Fish
     public class TableTests
     {
         // A short game: a 1 s parade, play until gameTime with a batch each second, then the pause.
-        static Harness Table(int gameTime = 3, double pauseTime = 5)
+        internal static Harness Table(int gameTime = 3, double pauseTime = 5)
         {
             var app = new Harness();
             var fish = app.Server.Fish;
@@ -26,7 +26,7 @@ namespace Tests.Fish
             return app;
         }
 
-        static void Join(Harness app, string lobby, string game)
+        internal static void Join(Harness app, string lobby, string game)
         {
             if (lobby == "obvofen")
             {
@@ -51,7 +51,7 @@ namespace Tests.Fish
         }
 
         // Frames paced to the table server, whose clock runs in real time.
-        static void Play(Harness app, Func<bool> condition, string what)
+        internal static void Play(Harness app, Func<bool> condition, string what)
         {
             app.Until(() =>
             {
