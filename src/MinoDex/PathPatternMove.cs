@@ -3,19 +3,10 @@ using UnityEngine;
 namespace MinoDex
 {
     /// <summary>
-    /// Drifts a fish by a fixed local velocity while its pattern runs; a dead fish stops.
+    /// A fish's movement pattern; a dead fish is marked so the pattern stops.
     /// </summary>
     public class PathPatternMove : MonoBehaviour
     {
         public bool isDeath;
-        public Vector3 velocity;
-
-        private void Update()
-        {
-            if (!isDeath)
-            {
-                transform.localPosition += velocity * Time.deltaTime;
-            }
-        }
     }
 }

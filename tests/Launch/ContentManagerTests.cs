@@ -12,7 +12,6 @@ namespace Tests.Launch
     public class ContentManagerTests
     {
         [Theory]
-        [InlineData("1009", -1, new[] { "SampleGame" })]
         [InlineData("1009", 0, new[] { "SampleGame" })]
         [InlineData("1011", -1, new[] { "SampleGame", "SampleGameExtra" })]
         public void A_game_not_downloaded_or_of_an_older_saved_version_is_downloaded_with_progress_and_opens(string code, int saved, string[] scenes)

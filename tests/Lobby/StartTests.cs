@@ -56,20 +56,6 @@ namespace Tests.Lobby
         }
 
         [Fact]
-        public void A_newer_version_shows_the_update_popup()
-        {
-            using (var app = new Harness("server-config-update.json").Start(ObvoFenScenes.Register, "epic-start"))
-            {
-                app.Until(() => app.Shows("btnOkay: UPDATE"), "the update popup");
-                Assert.True(app.Shows("txtErrorTitle: A new update is available, download now!"));
-                Assert.True(app.Shows("txtErrorMessage: Latest App Version: 2.0.25.60 Current App Version: 2.0.24.56"));
-                app.Frames(20);
-                Assert.Equal("epic-start", app.Scene);
-                Assert.False(app.Logged("Start request: LobbyServiceStatus"));
-            }
-        }
-
-        [Fact]
         public void A_remembered_player_is_logged_in_at_start()
         {
             using (var app = Remembered("demo01", "pass1234"))

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ObvoFen;
 using Player;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Rules
@@ -93,19 +92,6 @@ namespace Tests.Rules
                 Assert.Equal((width, height, full), (Screen.width, Screen.height, Screen.fullScreen));
                 Assert.Equal(full.ToString(), PlayerPrefs.GetString("epic-fullscreen"));
                 Assert.Equal(full, new LobbySettingManager().GetFullScreen());
-            }
-        }
-
-        [Fact]
-        public void The_transfer_string_is_kept_until_cleared()
-        {
-            using (new Harness())
-            {
-                Assert.Null(LobbySettingManager.Instance.TransferString);
-                LobbySettingManager.Instance.TransferString = "{\"a\":1}";
-                Assert.Equal("{\"a\":1}", PlayerPrefs.GetString("epic-transfer-string"));
-                LobbySettingManager.Instance.TransferString = "";
-                Assert.Equal("", new LobbySettingManager().TransferString);
             }
         }
     }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using OneSDK.StarterPack;
 using Player;
 using SampleP8Lobby;

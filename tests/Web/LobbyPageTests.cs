@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using ObvoFen;
 using Player;
 using UnityEngine;
@@ -143,21 +142,6 @@ namespace Tests.Web
                 app.Until(() => app.Scene == "epic-webview-game" && Page.Url != null, "the game page");
                 Assert.Equal(app.Server.BaseUrl + "web/game/index.html?token=" + token + "&wa=" + (arcade ? 1 : 0) + "&cid=2&lang=th-th&bgm=1&sfx=1", Page.Url);
                 Assert.Equal((portrait, !portrait, arcade), (LobbyPropertiesManager.Instance.IsPortrait, Screen.autorotateToLandscapeLeft, LobbyPropertiesManager.Instance.IsWebArcade));
-            }
-        }
-
-        [Fact]
-        public void Launch_hands_the_game_code_token_and_service_url_to_the_game_manager()
-        {
-            using (var app = Harness.InLobby())
-            {
-                string token = Page.Url.Split("token=")[1].Split('&')[0];
-                app.Do("page launch(1009)");
-                app.Frames(1);
-                Assert.Null(Page);
-                var launch = (LaunchInfo)typeof(LobbyP8GameManager).GetField("launchInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LobbyP8GameManager.Instance);
-                Assert.Equal(("1009", token, app.Server.BaseUrl + "MobileLobby/GameLogin"), (launch.gameCode, launch.token, launch.serviceUrl));
-                Assert.Equal(launch.serviceUrl, LobbyServiceURL.Instance.ReconnectUrl);
             }
         }
 

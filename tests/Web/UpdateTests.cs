@@ -14,7 +14,9 @@ namespace Tests.Web
             using (var app = new Harness("server-config-update.json").Start(ObvoFenScenes.Register, "epic-start"))
             {
                 app.Until(() => app.Shows("btnOkay: UPDATE"), "the update popup");
+                Assert.True(app.Shows("txtErrorTitle: A new update is available, download now!"));
                 Assert.True(app.Shows("txtErrorMessage: Latest App Version: 2.0.25.60 Current App Version: 2.0.24.56"));
+                Assert.False(app.Logged("Start request: LobbyServiceStatus"));
                 Assert.False(app.Shows("btnInstall"));
                 app.Do("tap btnOkay");
                 string install = "[Android] com.valbetia.utility.AppUpdater.install(file://" + Application.persistentDataPath + "/, obvofen-2.0.25.60.apk)";

@@ -6,8 +6,8 @@ using MinoDex.Fish;
 namespace MinoDex.Fish10
 {
     /// <summary>
-    /// Error panel shown over the table; closing it always reloads the scene rather than just
-    /// hiding the panel.
+    /// Error panel shown over the table; closing it reloads the scene rather than just hiding the
+    /// panel (after ShowExit it goes back to the lobby).
     /// </summary>
     public class Fish_ErrorView : MonoBehaviour
     {
