@@ -6,7 +6,6 @@ namespace ObvoFen
     [System.Flags]
     public enum RequestType
     {
-        none = 0,
         scene = 1
     }
 

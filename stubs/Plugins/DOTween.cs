@@ -117,7 +117,7 @@ namespace DG.Tweening
             return tween;
         }
 
-        internal static int Kill(UnityEngine.Object target, bool complete)
+        internal static int Kill(UnityEngine.Object target)
         {
             int count = 0;
             foreach (Tween tween in tweens.ToArray())
@@ -128,10 +128,6 @@ namespace DG.Tweening
                 }
                 count++;
                 tween.killed = true;
-                if (complete)
-                {
-                    tween.Complete();
-                }
             }
             tweens.RemoveAll(t => t.killed);
             return count;
@@ -177,9 +173,9 @@ namespace DG.Tweening
             });
         }
 
-        public static int DOKill(this Component target, bool complete = false)
+        public static int DOKill(this Component target)
         {
-            return TweenRunner.Kill(target, complete);
+            return TweenRunner.Kill(target);
         }
 
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween

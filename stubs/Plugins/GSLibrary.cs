@@ -13,7 +13,6 @@ namespace GSLibrary.Common.Connection
 {
     public enum GSConnectionErrorType
     {
-        None,
         ConnectFailed,
         Closed
     }

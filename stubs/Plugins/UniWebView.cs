@@ -98,13 +98,9 @@ public class UniWebView : MonoBehaviour
     public void SetImmersiveModeEnabled(bool enabled) { }
     public void UpdateFrame() { }
 
-    public void Show(bool fade = false, UniWebViewTransitionEdge edge = UniWebViewTransitionEdge.None, float duration = 0.4f, Action completionHandler = null)
+    public void Show(bool fade = false, UniWebViewTransitionEdge edge = UniWebViewTransitionEdge.None, float duration = 0.4f)
     {
         Visible = true;
-        if (completionHandler != null)
-        {
-            completionHandler();
-        }
     }
 
     public void Hide(bool fade = false, UniWebViewTransitionEdge edge = UniWebViewTransitionEdge.None, float duration = 0.4f, Action completionHandler = null)

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public delegate void AndroidJavaRunnable();
 
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         readonly string className;
 
@@ -51,15 +51,6 @@ namespace UnityEngine
                 return (FieldType)(object)new AndroidJavaObject(className + "." + fieldName, true);
             }
             return default(FieldType);
-        }
-
-        public void Dispose()
-        {
-        }
-
-        public override string ToString()
-        {
-            return className;
         }
     }
 

@@ -7,14 +7,11 @@ using System.Text;
 
 namespace UnityEngine
 {
-    // A bundle is a placeholder: it records where it came from; its scenes are the ones the host registered.
+    // A bundle is a placeholder named after its file; its scenes are the ones the host registered.
     public class AssetBundle : Object
     {
-        public string url { get; }
-
         internal AssetBundle(string url)
         {
-            this.url = url;
             string path = url.Split('?')[0];
             name = path.Substring(path.LastIndexOf('/') + 1);
         }
@@ -79,11 +76,6 @@ namespace UnityEngine
             ulong.TryParse(hex.Substring(0, 16), NumberStyles.HexNumber, null, out hash.u0);
             ulong.TryParse(hex.Substring(16), NumberStyles.HexNumber, null, out hash.u1);
             return hash;
-        }
-
-        public override string ToString()
-        {
-            return u0.ToString("x16") + u1.ToString("x16");
         }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
 
         public bool isPlaying
         {
@@ -75,11 +74,10 @@ namespace UnityEngine
         public float normalizedTime { get; }
     }
 
-    // Records what the code asks for (state, parameters, speed); no animation is played.
+    // Records what the code asks for (state, speed); no animation is played.
     public class Animator : Behaviour
     {
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
-        readonly Dictionary<string, int> integers = new Dictionary<string, int>();
         float stateTime;
 
         public float speed { get; set; } = 1f;
@@ -122,20 +120,12 @@ namespace UnityEngine
 
         public void Rebind()
         {
-            integers.Clear();
             stateName = null;
             stateTime = 0f;
         }
 
         public void SetInteger(string name, int value)
         {
-            integers[name] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            integers.TryGetValue(name, out int value);
-            return value;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -144,15 +134,14 @@ namespace UnityEngine
         }
     }
 
-    // A box in the XY plane (size and offset scaled by the transform); the engine sends OnTriggerEnter2D/Exit2D when boxes start or stop overlapping.
+    // A box in the XY plane (size scaled by the transform); the engine sends OnTriggerEnter2D/Exit2D when boxes start or stop overlapping.
     public class Collider2D : Behaviour
     {
         public Vector2 size = Vector2.one;
-        public Vector2 offset = Vector2.zero;
 
         internal bool Overlaps(Collider2D other)
         {
-            Vector2 c1 = transform.TransformPoint(offset), c2 = other.transform.TransformPoint(other.offset);
+            Vector2 c1 = transform.position, c2 = other.transform.position;
             Vector3 s1 = transform.lossyScale, s2 = other.transform.lossyScale;
             return Math.Abs(c1.x - c2.x) * 2 < size.x * Math.Abs(s1.x) + other.size.x * Math.Abs(s2.x)
                 && Math.Abs(c1.y - c2.y) * 2 < size.y * Math.Abs(s1.y) + other.size.y * Math.Abs(s2.y);

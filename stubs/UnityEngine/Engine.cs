@@ -72,7 +72,7 @@ namespace StandIn
             posted.Enqueue(action);
         }
 
-        public static void Step(float deltaTime = 1f / 60f)
+        public static void Step(float deltaTime)
         {
             frame++;
             Time.deltaTime = deltaTime;
@@ -137,20 +137,7 @@ namespace StandIn
             FlushDestroyQueue();
         }
 
-        public static bool RunUntil(Func<bool> condition, float timeoutSeconds)
-        {
-            var watch = Stopwatch.StartNew();
-            bool met = false;
-            Loop(() => (met = condition()) || watch.Elapsed.TotalSeconds >= timeoutSeconds);
-            return met;
-        }
-
         public static void Run(Func<bool> stop)
-        {
-            Loop(stop);
-        }
-
-        static void Loop(Func<bool> stop)
         {
             var watch = Stopwatch.StartNew();
             double last = 0;
@@ -197,7 +184,6 @@ namespace StandIn
             clock.Restart();
             SceneManager.Reset();
             Screen.Reset();
-            Input.deviceOrientation = DeviceOrientation.Unknown;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             QuitRequested = false;
             PersistentDataPath = persistentDataPath;

@@ -14,17 +14,12 @@ namespace UnityEngine
     {
         public static string ToJson(object obj)
         {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
             if (obj == null)
             {
                 return "";
             }
             var stream = new MemoryStream();
-            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
+            using (var writer = new Utf8JsonWriter(stream))
             {
                 WriteObject(writer, obj, 0);
             }
@@ -33,14 +28,9 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
-            return (T)FromJson(json, typeof(T));
-        }
-
-        public static object FromJson(string json, Type type)
-        {
             if (string.IsNullOrEmpty(json))
             {
-                return null;
+                return default(T);
             }
             try
             {
@@ -50,7 +40,7 @@ namespace UnityEngine
                     {
                         throw new ArgumentException("JSON must represent an object type.");
                     }
-                    return Read(doc.RootElement, type, 0);
+                    return (T)Read(doc.RootElement, typeof(T), 0);
                 }
             }
             catch (JsonException e)

@@ -50,11 +50,6 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-
-        public override string ToString()
-        {
-            return width + " x " + height;
-        }
     }
 
     // A device stand-in: the host sets the size; orientation and rotation flags are only recorded.
@@ -83,8 +78,6 @@ namespace UnityEngine
             fullScreen = true;
             currentResolution = new Resolution { width = 1920, height = 1080 };
             autorotateToPortrait = autorotateToPortraitUpsideDown = autorotateToLandscapeLeft = autorotateToLandscapeRight = true;
-            orientation = ScreenOrientation.AutoRotation;
-            sleepTimeout = SleepTimeout.SystemSetting;
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -98,7 +91,6 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public enum ScreenOrientation
@@ -116,21 +108,18 @@ namespace UnityEngine
         Portrait = 1,
         PortraitUpsideDown = 2,
         LandscapeLeft = 3,
-        LandscapeRight = 4,
-        FaceUp = 5,
-        FaceDown = 6
+        LandscapeRight = 4
     }
 
     public enum NetworkReachability
     {
         NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
         ReachableViaLocalAreaNetwork = 2
     }
 
     public static class Input
     {
-        public static DeviceOrientation deviceOrientation { get; set; }
+        public static DeviceOrientation deviceOrientation { get; }
     }
 
     public static class Application
@@ -260,11 +249,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 

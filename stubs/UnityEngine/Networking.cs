@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
             this.url = url;
         }
 
-        public string url { get; set; }
+        public string url { get; }
         public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone => done;

@@ -23,11 +23,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
-        }
-
         public override bool Equals(object other)
         {
             return other is Object o ? this == o : other == null && destroyed;
@@ -74,11 +69,6 @@ namespace UnityEngine
             {
                 Engine.QueueDestroy(obj, t);
             }
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            DestroyImmediate(obj, false);
         }
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)

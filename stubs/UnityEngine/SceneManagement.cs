@@ -6,8 +6,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single = 0,
-        Additive = 1
+        Single = 0
     }
 
     public struct Scene
@@ -18,11 +17,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name { get; }
-
-        public override string ToString()
-        {
-            return name;
-        }
     }
 
     public static class SceneManager
@@ -40,11 +34,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName)
         {
             LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            LoadSceneAsync(sceneName, mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)

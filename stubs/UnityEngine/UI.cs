@@ -43,7 +43,7 @@ namespace UnityEngine.UI
         {
         }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 
     public class Toggle : Selectable
@@ -76,10 +76,6 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;
@@ -96,7 +92,7 @@ namespace UnityEngine.UI
         int valueIndex;
         Text caption;
 
-        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+        public DropdownEvent onValueChanged { get; } = new DropdownEvent();
         public List<OptionData> options { get; set; } = new List<OptionData>();
 
         // Unity wires the caption in the scene; when nothing was wired a "Label" child is made for it.
@@ -112,7 +108,6 @@ namespace UnityEngine.UI
                 }
                 return caption;
             }
-            set { caption = value; }
         }
 
         public int value
