@@ -345,12 +345,17 @@ namespace ObvoFen
 
             // A null bank list means it has not been fetched yet. The request is sent first, and
             // ResolveWithdrawalBankData then calls SetupBanks, which fills the dropdown and opens
-            // the add bank panel. When the list is already cached, the panel switch happens here
-            // directly and the dropdown keeps its existing options.
+            // the add bank panel. When the list is already cached but this screen's dropdown has no
+            // options yet (the login scene was loaded again), SetupBanks fills it and opens the
+            // panel; otherwise the panel switch happens here and the dropdown keeps its options.
             if (LobbyPropertiesManager.Instance.withdrawalBanks == null)
             {
                 Singleton<LobbyLoadingManager>.Instance.ShowConnectionLoading();
                 DoGetWithdrawalBank();
+            }
+            else if (DD_Banks.options.Count <= 0)
+            {
+                SetupBanks();
             }
             else
             {

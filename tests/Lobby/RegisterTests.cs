@@ -37,17 +37,47 @@ namespace Tests.Lobby
         {
             using (var app = AtAddBank("0891234567"))
             {
-                Assert.Equal("picked ธนาคารไทยพาณิชย์", app.Do("pick DD_Banks 2"));
-                app.Do("type IF_AccountNumber 1234567890");
-                app.Do("type IF_FirstName Somchai");
-                app.Do("type IF_LastName Jaidee");
-                app.Do("tap BTN_Continue");
-                app.Until(() => app.Shows("TXT_Username: ชื่อผู้ใช้: 0891234567"), "the done panel");
+                AddBank(app, "0891234567");
                 Assert.True(app.Shows("TXT_Password: รหัสผ่าน: abc12345"));
                 app.Do("tap " + button);
                 app.Until(() => app.Scene == "epic-webview-lobby", "the lobby scene");
                 app.Until(() => app.Shows("webview shown: "), "the lobby page");
                 Assert.Equal(deposit, app.Shows("&ea=1&cid=2"));
+            }
+        }
+
+        /// <summary>
+        /// Picks a bank, fills the account and names, and continues to the done panel.
+        /// </summary>
+        static void AddBank(Harness app, string phone)
+        {
+            Assert.Equal("picked ธนาคารไทยพาณิชย์", app.Do("pick DD_Banks 2"));
+            app.Do("type IF_AccountNumber 1234567890");
+            app.Do("type IF_FirstName Somchai");
+            app.Do("type IF_LastName Jaidee");
+            app.Do("tap BTN_Continue");
+            app.Until(() => app.Shows("TXT_Username: ชื่อผู้ใช้: " + phone), "the done panel");
+        }
+
+        [Fact]
+        public void A_second_player_registers_after_a_logout_from_the_cached_bank_list()
+        {
+            using (var app = AtAddBank("0891234567"))
+            {
+                AddBank(app, "0891234567");
+                app.Do("tap BTN_Enter");
+                app.Until(() => app.Logged("obvofen://gameReady"), "the lobby page");
+                app.Do("page logout()");
+                app.Until(() => app.Scene == "epic-login" && app.Shows("BTN_Register"), "the login scene");
+                app.Do("tap BTN_Register");
+                app.Until(() => app.Shows("BTN_Next"), "the register panel");
+                app.Do("type IF_PhoneNumber 0891234568");
+                app.Do("type IF_Password abc12345");
+                app.Do("type IF_ConfirmPassword abc12345");
+                app.Do("tap BTN_Next");
+                app.Until(() => app.Shows("DD_Banks"), "the add-bank panel");
+                AddBank(app, "0891234568");
+                Assert.Equal(1, app.Logs.Count(l => l.Contains("Start request: GetWithdrawalBank")));
             }
         }
 
