@@ -27,7 +27,7 @@ namespace Tests.Launch
                 app.Until(() => (downloading |= app.Shows("txtProgress: DOWNLOADING")) && Ticket() != null, "the downloaded game with its ticket");
                 Assert.Equal("SampleGame", app.Scene);
                 Assert.Equal(1, PlayerPrefs.GetInt("android_SampleGame.unity3d", -1));
-                Assert.All(scenes, scene => Assert.True(Caching.IsVersionCached(app.Server.BaseUrl + "bundles/android_" + scene + ".unity3d", 1)));
+                Assert.All(scenes, scene => Assert.True(Caching.IsVersionCached("https://cdn.lobby.example/bundles/android_" + scene + ".unity3d", 1)));
                 Assert.Equal(1, Count(app, "Start request: LobbyGameLogin"));
             }
         }
