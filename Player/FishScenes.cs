@@ -58,6 +58,7 @@ namespace Player
             var data = Add("FishDataManager");
             var dataManager = fish10 ? (FishDataManager)data.AddComponent<MinoDex.Fish10.FishDataManager>() : data.AddComponent<MinoDex.Fish5.FishDataManager>();
             dataManager.ticket = ticket;
+            dataManager.gameImpl = gameImpl;
 
             // Prefabs, dormant under an inactive holder that goes with the scene.
             var prefabs = Add("FishPrefabs");

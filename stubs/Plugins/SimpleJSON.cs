@@ -1,8 +1,10 @@
-// Stand-in for SimpleJSON: JSON.Parse and the JSONNode members the game reads, parsed by System.Text.Json.
+// Stand-in for SimpleJSON: JSON.Parse and the JSONNode members the game reads, parsed by System.Text.Json, and the
+// JSONObject/JSONArray the fish games build to send (ToString gives the JSON text).
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace SimpleJSON
 {
@@ -21,7 +23,7 @@ namespace SimpleJSON
         private readonly JsonElement element;
         private readonly bool missing;
 
-        private JSONNode(JsonElement element, bool missing)
+        protected JSONNode(JsonElement element, bool missing)
         {
             this.element = element;
             this.missing = missing || element.ValueKind == JsonValueKind.Null || element.ValueKind == JsonValueKind.Undefined;
@@ -100,7 +102,7 @@ namespace SimpleJSON
             }
         }
 
-        private double AsDouble
+        public double AsDouble
         {
             get
             {
@@ -118,6 +120,11 @@ namespace SimpleJSON
             get { return (int)AsDouble; }
         }
 
+        public long AsLong
+        {
+            get { return (long)AsDouble; }
+        }
+
         public bool AsBool
         {
             get
@@ -133,6 +140,26 @@ namespace SimpleJSON
                 }
                 return bool.TryParse(Value, out result) && result;
             }
+        }
+
+        public override string ToString()
+        {
+            return missing ? "null" : element.GetRawText();
+        }
+
+        public static implicit operator JSONNode(string s)
+        {
+            return new JSONNode(JsonSerializer.SerializeToElement(s), false);
+        }
+
+        public static implicit operator JSONNode(double n)
+        {
+            return new JSONNode(JsonSerializer.SerializeToElement(n), false);
+        }
+
+        public static implicit operator JSONNode(bool b)
+        {
+            return new JSONNode(JsonSerializer.SerializeToElement(b), false);
         }
 
         public static implicit operator string(JSONNode d)
@@ -164,6 +191,46 @@ namespace SimpleJSON
         public static bool operator !=(JSONNode a, object b)
         {
             return !(a == b);
+        }
+    }
+
+    // An object the game builds to send: members are set by key.
+    public class JSONObject : JSONNode
+    {
+        private readonly JsonObject members = new JsonObject();
+
+        public JSONObject() : base(JsonSerializer.SerializeToElement(new { }), false)
+        {
+        }
+
+        public new JSONNode this[string aKey]
+        {
+            set { members[aKey] = JsonNode.Parse(value.ToString()); }
+        }
+
+        public override string ToString()
+        {
+            return members.ToJsonString();
+        }
+    }
+
+    // An array the game builds to send.
+    public class JSONArray : JSONNode
+    {
+        private readonly JsonArray items = new JsonArray();
+
+        public JSONArray() : base(JsonSerializer.SerializeToElement(new int[0]), false)
+        {
+        }
+
+        public void Add(JSONNode aItem)
+        {
+            items.Add(JsonNode.Parse(aItem.ToString()));
+        }
+
+        public override string ToString()
+        {
+            return items.ToJsonString();
         }
     }
 }

@@ -2,7 +2,7 @@
 // The client is src/MinoDex/Fish/FishDataManager.cs (through GSLibrary.FishingSocket). Every message has "type".
 //
 // client -> server
-//   join      {ticket}                         first message; a ticket isValidTicket refuses gets joinReject
+//   join      {ticket}                         first message; a ticket that no login id has gets joinReject
 //   bet       {betAmount}                      -> bet to all
 //   gunType   {gun:{gunType}}                  -> gunType to all
 //   gunMove   {move:{angle}}                   -> gunMove to the others
@@ -10,7 +10,7 @@
 //   hit       {fishes:[targetId], weaponType, shootId}  during play each live fish on screen dies with KillChance,
 //                                              or surely when weaponType is a special weapon (201-203)
 // server -> client
-//   connected {playerId, username, credit}
+//   connected {playerId, username, credit}     username: the ticket's login id; credit: the id's last credit
 //   joinReject {message}                       bad ticket; the connection is then closed
 //   sitError  {message}                        the ticket already sits at the table
 //   sitFail   {status}                         2: table full (1, any other failure, only through Send)
@@ -34,6 +34,7 @@
 //          their weapon; specialType 10 (a share StunChance of the fish) is a stun fish, else 0; a bomb's specialParam
 //          is [0, 0, 3], the third its blast radius in game units
 // seat   = {seatId (1..Seats), playerId, username, credit, betAmount, gunType}
+// A login id's credit is kept while the server runs: a rejoin (a new ticket) sits with it, a first join with StartCredit.
 //
 // A game, in seconds (the settings below; set them before the first join, which starts the table):
 // 0 roundInfo 1/1 and round with parade groups that are gone by SwitchTime; SwitchTime roundInfo 2/1 and a batch,
@@ -60,6 +61,7 @@ namespace StubServers
             public TcpClient Tcp;
             public StreamWriter Writer;
             public string Ticket;
+            public string LoginId;
             public int Id;
             public int Seat;
             public double Credit;
@@ -86,10 +88,11 @@ namespace StubServers
         private readonly object gate = new object();
         private readonly List<Player> players = new List<Player>();
         private readonly List<Group> groups = new List<Group>();
+        private readonly Dictionary<string, double> credits = new Dictionary<string, double>();
         private readonly Random random = new Random(7);
         private readonly Stopwatch clock = Stopwatch.StartNew();
         private TcpListener listener;
-        private Func<string, bool> isValidTicket;
+        private Func<string, string> ticketPlayer;
         private volatile bool running = true;
         private int nextPlayerId;
         private int nextTargetId;
@@ -111,9 +114,10 @@ namespace StubServers
         public int[] TargetTypes { get; set; } = { 1, 2, 3, 4, 5, 1, 2, 3, 4, 5, 16, 17, 18, 19, 20, 201, 202, 203 };
         public double StunChance { get; set; } = 0.05;
 
-        public static FishServer Start(int port, Func<string, bool> isValidTicket)
+        // ticketPlayer gives the login id a ticket was issued to, or null.
+        public static FishServer Start(int port, Func<string, string> ticketPlayer)
         {
-            var server = new FishServer { isValidTicket = isValidTicket };
+            var server = new FishServer { ticketPlayer = ticketPlayer };
             server.listener = new TcpListener(IPAddress.Loopback, port);
             server.listener.Start();
             server.Port = ((IPEndPoint)server.listener.LocalEndpoint).Port;
@@ -339,6 +343,7 @@ namespace StubServers
                     if (p.Credit >= p.Bet)
                     {
                         p.Credit -= p.Bet;
+                        credits[p.LoginId] = p.Credit;
                         var shoot = new { playerId = p.Id, shootId = (long)Num(m["shoot"]?["shootId"]), angle = Num(m["shoot"]?["angle"]) };
                         Broadcast(new { type = "gunShoot", shoot = shoot, slash = m["slash"] != null && (bool)m["slash"] });
                     }
@@ -352,7 +357,8 @@ namespace StubServers
 
         private void Join(Player p, string ticket)
         {
-            if (ticket == null || !isValidTicket(ticket))
+            string loginId = ticketPlayer(ticket);
+            if (loginId == null)
             {
                 Send(p, new { type = "joinReject", message = "Invalid game ticket" });
                 Hangup(p);
@@ -374,11 +380,13 @@ namespace StubServers
             }
             p.Id = ++nextPlayerId;
             p.Ticket = ticket;
-            p.Credit = StartCredit;
+            p.LoginId = loginId;
+            p.Credit = credits.TryGetValue(loginId, out double kept) ? kept : StartCredit;
+            credits[loginId] = p.Credit;
             p.Seat = Enumerable.Range(1, Seats).First(s => players.All(o => o.Seat != s));
             players.Add(p);
             double t = Now();
-            Send(p, new { type = "connected", playerId = p.Id, username = "Player" + p.Id, credit = p.Credit });
+            Send(p, new { type = "connected", playerId = p.Id, username = p.LoginId, credit = p.Credit });
             Send(p, new { type = "init", playerId = p.Id, game = GameJson(t), fish = FishJson(phase == 1 ? groups : new List<Group>(), t), seats = players.Select(SeatJson) });
             foreach (Player other in players)
             {
@@ -415,6 +423,7 @@ namespace StubServers
             }
             if (dead.Count > 0)
             {
+                credits[p.LoginId] = p.Credit;
                 Broadcast(new { type = "fishDeath", playerId = p.Id, weaponId = (int)Num(m["weaponType"]), credit = p.Credit, deathInfo = dead });
             }
         }
@@ -451,7 +460,7 @@ namespace StubServers
 
         private static object SeatJson(Player p)
         {
-            return new { seatId = p.Seat, playerId = p.Id, username = "Player" + p.Id, credit = p.Credit, betAmount = p.Bet, gunType = p.GunType };
+            return new { seatId = p.Seat, playerId = p.Id, username = p.LoginId, credit = p.Credit, betAmount = p.Bet, gunType = p.GunType };
         }
 
         private void Broadcast(object message)

@@ -40,7 +40,7 @@ namespace StubServers
             server.serverConfig = serverConfig;
             server.LoadData();
             server.Listen(httpPort);
-            server.Fish = FishServer.Start(fishPort, server.IsValidTicket);
+            server.Fish = FishServer.Start(fishPort, server.TicketPlayer);
             server.FishPort = server.Fish.Port;
             var hosts = new List<string>();
             foreach (var host in new[] { "cdn.lobby.example", "tcdn.lobby.example", "uat.lobby-service.example", "prod.lobby-service.example" })
@@ -54,11 +54,6 @@ namespace StubServers
             }
             server.HostsSetting = string.Join(";", hosts);
             return server;
-        }
-
-        public bool IsValidTicket(string ticket)
-        {
-            return TicketPlayer(ticket) != null;
         }
 
         // The login id a GameLogin ticket was issued to, or null.

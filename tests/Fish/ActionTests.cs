@@ -31,7 +31,7 @@ namespace Tests.Fish
 
         static float Apart(Component a, Component b) => ((Vector2)(a.transform.position - b.transform.position)).magnitude;
 
-        static void FishInPlay(Harness app, int count = 1)
+        internal static void FishInPlay(Harness app, int count = 1)
         {
             TableTests.Play(app, () => Pool.canShoot && InPlay.Count >= count, "fish in play");
         }
@@ -88,7 +88,7 @@ namespace Tests.Fish
                 TableTests.Join(app, "standalone", "Fish10");
                 var writer = new StreamWriter(other.GetStream()) { AutoFlush = true };
                 writer.WriteLine("{\"type\":\"join\",\"ticket\":\"" + FishScenes.GameTicket("1010") + "\"}");
-                app.Until(() => app.Shows("nameText: Player2"), "the other player");
+                app.Until(() => TableTests.Seated("demo01") == 2, "the other player");
                 writer.WriteLine("{\"type\":\"bet\",\"betAmount\":5}");
                 writer.WriteLine("{\"type\":\"gunType\",\"gun\":{\"gunType\":3}}");
                 writer.WriteLine("{\"type\":\"gunMove\",\"move\":{\"angle\":30}}");

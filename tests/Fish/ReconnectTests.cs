@@ -1,5 +1,6 @@
 using System.Linq;
 using MinoDex.Fish;
+using SampleP8Lobby;
 using UnityEngine;
 using Xunit;
 
@@ -8,16 +9,20 @@ namespace Tests.Fish
     public class ReconnectTests
     {
         [Fact]
-        public void A_dropped_table_shows_the_reconnect_object_and_the_lobby_ticket_joins_again()
+        public void A_dropped_table_shows_the_reconnect_object_and_the_lobby_ticket_joins_again_with_the_credit()
         {
             using (var app = TableTests.Table(gameTime: 30))
             {
+                app.Server.Fish.KillChance = 0;
                 TableTests.Join(app, "obvofen", "Fish10");
-                int first = app.Server.Fish.PlayerIds.Single();
-                app.Server.Fish.Drop(first);
+                ActionTests.FishInPlay(app);
+                app.Do("tap shootButton");
+                app.Until(() => app.Shows("creditText: 999.00"), "the shot's cost");
+                app.Server.Fish.Drop(app.Server.Fish.PlayerIds.Single());
                 app.Until(() => app.Shows("reconnectObj: Reconnecting"), "the reconnect object");
-                app.Until(() => !app.Shows("reconnectObj") && app.Shows("nameText: Player2"), "the table again");
-                Assert.True(app.Logged("New Ticket Arrive") && app.Server.Fish.PlayerIds.Single() == 2);
+                app.Until(() => !app.Shows("reconnectObj") && app.Server.Fish.PlayerIds.Contains(2), "the table again");
+                app.Frames(5);
+                Assert.True(app.Logged("New Ticket Arrive") && app.Shows("creditText: 999.00") && TableTests.Seated("demo01") == 1);
             }
         }
 
@@ -35,6 +40,26 @@ namespace Tests.Fish
                 app.Frames(40);
                 Assert.True(app.Shows("reconnectObj: Reconnecting") && app.Server.Fish.PlayerIds.Length == 0);
                 Assert.Equal(lobby == "sample", app.Logged("Request Game Ticket"));
+            }
+        }
+
+        // The first table's GameImpl outlives its scene (DontDestroyOnLoad); the second table's buttons still reach the lobby.
+        [Fact]
+        public void A_second_table_from_the_sample_lobby_takes_its_settings_and_lobby_button_to_the_lobby()
+        {
+            using (var app = TableTests.Table(gameTime: 30))
+            {
+                TableTests.Join(app, "sample", "Fish10");
+                app.Do("tap lobbyButton");
+                app.Until(() => app.Scene == "login-scene", "the lobby");
+                app.Do("pick selectGame 3");
+                app.Do("tap btnLogin");
+                app.Until(() => app.Scene == "Fish5" && app.Shows("nameText: demo01"), "the second table");
+                app.Do("tap musicButton");
+                Assert.Equal(0f, Object.FindObjectOfType<SampleLobbyManager>().GetMusicVolume());
+                Assert.False(PlayerPrefs.HasKey("FishM"));
+                app.Do("tap lobbyButton");
+                app.Until(() => app.Scene == "login-scene", "the lobby again");
             }
         }
 

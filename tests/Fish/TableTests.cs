@@ -47,7 +47,13 @@ namespace Tests.Fish
             {
                 app.Start(() => FishScenes.Standalone(game, game == "Fish5" ? "1005" : "1010"), game);
             }
-            app.Until(() => app.Scene == game && app.Shows("nameText: Player"), "a seat at the table");
+            app.Until(() => app.Scene == game && app.Shows("nameText: demo01"), "a seat at the table");
+        }
+
+        // The seats shown for a login id: each test player, the other too, joins as demo01.
+        internal static int Seated(string loginId)
+        {
+            return Player.Program.Show().Split('\n').Count(line => line == "nameText: " + loginId);
         }
 
         // Frames paced to the table server, whose clock runs in real time.
@@ -141,12 +147,12 @@ namespace Tests.Fish
                 writer.WriteLine("{\"type\":\"join\",\"ticket\":\"" + FishScenes.GameTicket("1010") + "\"}");
                 Thread.Sleep(1500);
                 Join(app, "standalone", "Fish10");
-                Assert.True(app.Shows("nameText: Player1") && app.Shows("nameText: Player2"));
+                Assert.Equal(2, Seated("demo01"));
                 Play(app, () => Pool.canShoot && Groups.Length > 0, "the fish in play");
                 Assert.True(app.Shows("Map0: [map-0]"));
 
                 other.Close();
-                Play(app, () => !app.Shows("nameText: Player1"), "the other player to leave");
+                Play(app, () => Seated("demo01") == 1, "the other player to leave");
             }
         }
 
@@ -166,7 +172,7 @@ namespace Tests.Fish
                 app.Start(error == "bad ticket" ? FishScenes.Register : () => FishScenes.Standalone("Fish10", "1010"), "Fish10");
                 if (error == "sit error" || error == "kick" || error == "sit-in fail")
                 {
-                    app.Until(() => app.Shows("nameText: Player1"), "a seat");
+                    app.Until(() => app.Shows("nameText: demo01"), "a seat");
                     int id = fish.PlayerIds[0];
                     if (error == "kick")
                     {

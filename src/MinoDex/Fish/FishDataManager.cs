@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using GSLibrary.Common.Connection;
 using GSLibrary.FishingSocket;
 using SimpleJSON;
@@ -12,13 +10,14 @@ namespace MinoDex.Fish
     /// <summary>
     /// The fish game's connection to its game server: joins the table with the lobby's ticket,
     /// turns the server's messages (one JSON object a line, see stubs/Servers/FishServer.cs) into
-    /// the controller's calls and sends the player's actions. At start it hands itself to GameImpl:
-    /// through the lobby when a "GameMetadata" object is in the scene, else standalone with ticket.
+    /// the controller's calls and sends the player's actions. At start it hands itself to its scene's
+    /// GameImpl (gameImpl, set in the inspector): through the lobby when a "GameMetadata" object is in
+    /// the scene, else standalone with ticket.
     /// </summary>
     public abstract class FishDataManager : MonoBehaviour
     {
         /// <summary>
-        /// One server message; a field is filled only for the types that carry it.
+        /// One server message; only the fields of its type carry the server's values.
         /// </summary>
         public class Message
         {
@@ -44,28 +43,11 @@ namespace MinoDex.Fish
             public TargetObject.TargetInfo[] deathInfo;
         }
 
-        private class NodeConverter : JsonConverter<JSONNode>
-        {
-            public override JSONNode Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-            {
-                using (JsonDocument document = JsonDocument.ParseValue(ref reader))
-                {
-                    return JSON.Parse(document.RootElement.GetRawText());
-                }
-            }
-
-            public override void Write(Utf8JsonWriter writer, JSONNode value, JsonSerializerOptions options)
-            {
-                writer.WriteNullValue();
-            }
-        }
-
-        private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { IncludeFields = true, Converters = { new NodeConverter() } };
-
         // Standalone mode only: the ticket to join with (the lobby hands one over otherwise).
         public string ticket;
 
-        private GameImpl gameImpl;
+        // The GameImpl of this scene; one kept from an earlier table (DontDestroyOnLoad) is not this game's.
+        public GameImpl gameImpl;
         private bool lobbyMode;
         private FishingSocketClient client;
         private Fish_ArcadeGameController controller;
@@ -78,7 +60,6 @@ namespace MinoDex.Fish
 
         private void Start()
         {
-            gameImpl = FindObjectOfType<GameImpl>();
             if (GameObject.FindWithTag("GameMetadata") != null)
             {
                 lobbyMode = true;
@@ -120,10 +101,71 @@ namespace MinoDex.Fish
             CleanUp();
             FishingSocketClient socket = new FishingSocketClient();
             client = socket;
-            socket.Connected += () => Send(new { type = "join", ticket = ticket });
-            socket.Received += line => Receive(JsonSerializer.Deserialize<Message>(line, jsonOptions));
+            socket.Connected += () =>
+            {
+                JSONObject join = NewMessage("join");
+                join["ticket"] = ticket;
+                Send(join);
+            };
+            socket.Received += line => Receive(Read(JSON.Parse(line)));
             socket.Closed += error => Receive(new Message { type = error == GSConnectionErrorType.ConnectFailed ? "connectFailed" : "closed" });
             socket.Connect(url, port);
+        }
+
+        /// <summary>
+        /// A server message as the game's types; a field that the message lacks reads as 0, empty or null.
+        /// </summary>
+        private static Message Read(JSONNode n)
+        {
+            JSONNode game = n["game"], round = n["round"], move = n["move"], shoot = n["shoot"], gun = n["gun"];
+            return new Message
+            {
+                type = n["type"],
+                playerId = n["playerId"].AsInt,
+                username = n["username"],
+                credit = n["credit"].AsDouble,
+                game = new Game { curGameTime = game["curGameTime"].AsDouble, maxGameTime = game["maxGameTime"].AsInt, mapId = game["mapId"].AsInt, roundId = game["roundId"].AsInt, statusSustainTime = game["statusSustainTime"].AsDouble },
+                fish = ReadList(n["fish"], ReadGroup),
+                seats = ReadList(n["seats"], ReadSeat),
+                seat = ReadSeat(n["seat"]),
+                seatNum = n["seatNum"].AsInt,
+                seatId = n["seatId"].AsInt,
+                status = n["status"].AsInt,
+                message = n["message"],
+                round = new RoundUpdate { roundNumber = round["roundNumber"].AsInt, roundPhase = round["roundPhase"].AsInt },
+                betAmount = n["betAmount"].AsInt,
+                move = new GunMove { playerId = move["playerId"].AsInt, angle = move["angle"] },
+                shoot = new GunShoot { playerId = shoot["playerId"].AsInt, shootId = shoot["shootId"].AsLong, angle = shoot["angle"] },
+                slash = n["slash"].AsBool,
+                gun = new GunTypeChanged { playerId = gun["playerId"].AsInt, gunType = gun["gunType"].AsInt },
+                weaponId = n["weaponId"].AsInt,
+                deathInfo = ReadList(n["deathInfo"], ReadTarget).ToArray()
+            };
+        }
+
+        private static List<T> ReadList<T>(JSONNode list, Func<JSONNode, T> read)
+        {
+            List<T> items = new List<T>();
+            for (int i = 0; i < list.Count; i++)
+            {
+                items.Add(read(list[i]));
+            }
+            return items;
+        }
+
+        private static TargetObject ReadGroup(JSONNode n)
+        {
+            return new TargetObject { pathId = n["pathId"], spawnTime = n["spawnTime"].AsDouble, sustainTime = n["sustainTime"].AsDouble, targetInfo = ReadList(n["targetInfo"], ReadTarget).ToArray() };
+        }
+
+        private static TargetObject.TargetInfo ReadTarget(JSONNode n)
+        {
+            return new TargetObject.TargetInfo { targetId = n["targetId"].AsInt, targetType = n["targetType"].AsInt, lifePoint = n["lifePoint"].AsInt, specialType = n["specialType"].AsInt, specialParam = n["specialParam"], payout = n["payout"].AsDouble };
+        }
+
+        private static SeatInfo ReadSeat(JSONNode n)
+        {
+            return new SeatInfo { seatId = n["seatId"].AsInt, playerId = n["playerId"].AsInt, username = n["username"], credit = n["credit"].AsDouble, betAmount = n["betAmount"].AsInt, gunType = n["gunType"].AsInt };
         }
 
         /// <summary>
@@ -210,11 +252,18 @@ namespace MinoDex.Fish
         /// </summary>
         protected abstract void Dispatch(Message m);
 
-        private void Send(object message)
+        private static JSONObject NewMessage(string type)
+        {
+            JSONObject message = new JSONObject();
+            message["type"] = type;
+            return message;
+        }
+
+        private void Send(JSONNode message)
         {
             if (client != null)
             {
-                client.Send(JsonSerializer.Serialize(message, jsonOptions));
+                client.Send(message.ToString());
             }
         }
 
@@ -224,7 +273,9 @@ namespace MinoDex.Fish
         public int ChangeBetAmount(int changeValue)
         {
             betIndex = Math.Clamp(betIndex + changeValue, 0, FishGameInfo.betLevels.Length - 1);
-            Send(new { type = "bet", betAmount = FishGameInfo.betLevels[betIndex] });
+            JSONObject bet = NewMessage("bet");
+            bet["betAmount"] = FishGameInfo.betLevels[betIndex];
+            Send(bet);
             return FishGameInfo.betLevels[betIndex];
         }
 
@@ -234,13 +285,23 @@ namespace MinoDex.Fish
         public void UpdateGunType(GunTypeChanged gunChanged)
         {
             gunType = gunChanged != null ? gunChanged.gunType : gunType % 4 + 1;
-            Send(new { type = "gunType", gun = new GunTypeChanged { playerId = playerId, gunType = gunType } });
+            JSONObject gun = new JSONObject();
+            gun["playerId"] = playerId;
+            gun["gunType"] = gunType;
+            JSONObject message = NewMessage("gunType");
+            message["gun"] = gun;
+            Send(message);
         }
 
         public void UpdateGunMove(GunMove gunMove)
         {
             gunMove.playerId = playerId;
-            Send(new { type = "gunMove", move = gunMove });
+            JSONObject move = new JSONObject();
+            move["playerId"] = gunMove.playerId;
+            move["angle"] = gunMove.angle;
+            JSONObject message = NewMessage("gunMove");
+            message["move"] = move;
+            Send(message);
         }
 
         public void UpdateGunShoot(GunShoot gunShoot)
@@ -255,13 +316,29 @@ namespace MinoDex.Fish
             {
                 gunShoot.shootId = ++shootId;
             }
-            Send(new { type = "gunShoot", shoot = gunShoot, slash = slash });
+            JSONObject shoot = new JSONObject();
+            shoot["playerId"] = gunShoot.playerId;
+            shoot["shootId"] = gunShoot.shootId;
+            shoot["angle"] = gunShoot.angle;
+            JSONObject message = NewMessage("gunShoot");
+            message["shoot"] = shoot;
+            message["slash"] = slash;
+            Send(message);
             return gunShoot.shootId;
         }
 
         public void UpdateFishGetHit(int[] fishes, int weaponType, long shootId)
         {
-            Send(new { type = "hit", fishes = fishes, weaponType = weaponType, shootId = shootId });
+            JSONArray targets = new JSONArray();
+            foreach (int fish in fishes)
+            {
+                targets.Add(fish);
+            }
+            JSONObject hit = NewMessage("hit");
+            hit["fishes"] = targets;
+            hit["weaponType"] = weaponType;
+            hit["shootId"] = shootId;
+            Send(hit);
         }
     }
 }
