@@ -161,6 +161,7 @@ namespace Player
                 changeMap.SetActive(false);
                 Set(controller, "changeMapMessage", changeMap);
                 var music = Add<FishMusicController>("Music");
+                music.gameImpl = gameImpl;
                 Set(music, "switchClip", Clip("map-switch", 2f));
                 Set(music, "tracks", new[] { Clip("sea-1", 90f), Clip("sea-2", 90f) });
             }

@@ -6,7 +6,7 @@ namespace MinoDex
 {
     /// <summary>
     /// Background music of the table: at a map change the switch jingle plays, then the next
-    /// track starts, both at GameImpl's music volume.
+    /// track starts, both at the music volume of its scene's GameImpl (gameImpl, set in the inspector).
     /// </summary>
     public class FishMusicController : MonoBehaviour
     {
@@ -17,11 +17,13 @@ namespace MinoDex
         [SerializeField]
         private AudioClip[] tracks;
 
+        // The GameImpl of this scene; one kept from an earlier table (DontDestroyOnLoad) is not this game's.
+        public GameImpl gameImpl;
+
         private int trackIndex;
 
         public IEnumerator PlaySwitchMusic()
         {
-            GameImpl gameImpl = FindObjectOfType<GameImpl>();
             source.volume = gameImpl != null ? gameImpl.musicVolume : 1;
             source.Stop();
             if (switchClip != null)

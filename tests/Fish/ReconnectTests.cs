@@ -43,11 +43,11 @@ namespace Tests.Fish
             }
         }
 
-        // The first table's GameImpl outlives its scene (DontDestroyOnLoad); the second table's buttons still reach the lobby.
+        // The first table's GameImpl outlives its scene (DontDestroyOnLoad); the second table's buttons and music still reach its own.
         [Fact]
         public void A_second_table_from_the_sample_lobby_takes_its_settings_and_lobby_button_to_the_lobby()
         {
-            using (var app = TableTests.Table(gameTime: 30))
+            using (var app = TableTests.Table(gameTime: 3, pauseTime: 1))
             {
                 TableTests.Join(app, "sample", "Fish10");
                 app.Do("tap lobbyButton");
@@ -58,6 +58,9 @@ namespace Tests.Fish
                 app.Do("tap musicButton");
                 Assert.Equal(0f, Object.FindObjectOfType<SampleLobbyManager>().GetMusicVolume());
                 Assert.False(PlayerPrefs.HasKey("FishM"));
+                lock (app.Logs) app.Logs.Clear();
+                TableTests.Play(app, () => app.Logged("map-switch at volume"), "round 2 at the second table");
+                Assert.True(app.Logged("map-switch at volume 0"));
                 app.Do("tap lobbyButton");
                 app.Until(() => app.Scene == "login-scene", "the lobby again");
             }
