@@ -54,7 +54,7 @@ namespace ObvoFen
         }
 
         /// <summary>
-        /// Every path here returns LandscapeLeft except an allowed LandscapeRight.
+        /// An allowed orientation maps to its own screen orientation; any other gives LandscapeLeft.
         /// </summary>
         private static ScreenOrientation DeviceOrientationToScreenOrientation(DeviceOrientation deviceOrientation)
         {
@@ -66,7 +66,7 @@ namespace ObvoFen
                     {
                         if (Screen.autorotateToPortrait)
                         {
-                            return ScreenOrientation.LandscapeLeft;
+                            return ScreenOrientation.Portrait;
                         }
                         break;
                     }
@@ -74,7 +74,7 @@ namespace ObvoFen
                     {
                         if (Screen.autorotateToPortraitUpsideDown)
                         {
-                            return ScreenOrientation.LandscapeLeft;
+                            return ScreenOrientation.PortraitUpsideDown;
                         }
                         break;
                     }

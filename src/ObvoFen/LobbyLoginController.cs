@@ -242,6 +242,10 @@ namespace ObvoFen
             {
                 RememberPlayerInfo();
             }
+            else
+            {
+                LobbyPropertiesManager.Instance.ResetPlayPrefs();
+            }
         }
 
         private void RememberPlayerInfo()

@@ -310,7 +310,8 @@ namespace ObvoFen
 
             if (string.IsNullOrEmpty(_queryString) == false)
             {
-                _updatedUrl = url.Replace(_queryString, string.Empty);
+                // A first parameter hands its "?" on to the one after it.
+                _updatedUrl = _queryString.StartsWith("?") && url.Contains(_queryString + "&") ? url.Replace(_queryString + "&", "?") : url.Replace(_queryString, string.Empty);
             }
             else
             {

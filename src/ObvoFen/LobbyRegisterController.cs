@@ -168,9 +168,9 @@ namespace ObvoFen
 
         protected bool IsValidPhoneNumber(string val)
         {
-            // Accepts input starting with 06, 08 or 09 followed by eight digits. For example,
+            // Accepts 06, 08 or 09 followed by exactly eight digits. For example,
             // "0812345678" matches.
-            return System.Text.RegularExpressions.Regex.Match(val, "^(06|08|09)([0-9]{8})").Success;
+            return System.Text.RegularExpressions.Regex.Match(val, "^(06|08|09)([0-9]{8})$").Success;
         }
 
         /// <summary>

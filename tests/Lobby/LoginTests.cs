@@ -78,6 +78,9 @@ namespace Tests.Lobby
         {
             using (var app = AtLogin())
             {
+                PlayerPrefs.SetString("epic-username", "demo01");  // a login an earlier start kept
+                PlayerPrefs.SetString("epic-password", "pass1234");
+                PlayerPrefs.SetInt("epic-remember", 1);
                 if (remember)
                 {
                     Assert.Equal("TOGGLE_Remember is on", app.Do("tap TOGGLE_Remember"));

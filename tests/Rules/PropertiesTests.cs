@@ -10,6 +10,7 @@ namespace Tests.Rules
         [InlineData("http://h/lobby?token=t", "http://h/lobby?token=t&cid=2&lang=th-th&bgm=1&sfx=1")]
         [InlineData("http://h/lobby?lang=en-us&token=t&bgm=0", "http://h/lobby?lang=th-th&token=t&bgm=1&cid=2&sfx=1")]
         [InlineData("http://h/lobby?token=t&param7=x&o=1&code=9", "http://h/lobby?token=t&cid=2&lang=th-th&bgm=1&sfx=1")]
+        [InlineData("http://h/lobby?param7=x&token=t", "http://h/lobby?token=t&cid=2&lang=th-th&bgm=1&sfx=1")]
         public void The_redirect_url_carries_client_language_and_sound_and_drops_one_time_parameters(string stored, string expected)
         {
             using (new Harness())
