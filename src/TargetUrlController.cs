@@ -26,6 +26,16 @@ public class TargetUrlController : MonoBehaviour
 	void OnDestroy()
 	{
 		btnDefault.onClick.RemoveAllListeners();
+		btnGo.onClick.RemoveAllListeners();
+
+		if (webview != null)
+		{
+			webview.OnPageFinished -= OnWebviewPageLoaded;
+			webview.OnMessageReceived -= OnMessageReceived;
+			webview.OnOrientationChanged -= OnOrientationChanged;
+			webview.OnPageErrorReceived -= OnPageErrorReceived;
+			webview.OnShouldClose -= OnWebviewShouldClose;
+		}
 	}
 
 	private void OnDefaultURLClicked()
@@ -47,6 +57,12 @@ public class TargetUrlController : MonoBehaviour
 
 		if (webview != null)
 		{
+			// Removed first, so a second redirect does not subscribe the handlers twice.
+			webview.OnPageFinished -= OnWebviewPageLoaded;
+			webview.OnMessageReceived -= OnMessageReceived;
+			webview.OnOrientationChanged -= OnOrientationChanged;
+			webview.OnPageErrorReceived -= OnPageErrorReceived;
+			webview.OnShouldClose -= OnWebviewShouldClose;
 			webview.OnPageFinished += OnWebviewPageLoaded;
 			webview.OnMessageReceived += OnMessageReceived;
 			webview.OnOrientationChanged += OnOrientationChanged;

@@ -227,8 +227,8 @@ namespace SampleP8Lobby
             // lobby login.
             rqArgs.Token = loginResponse.Token;
             rqArgs.Game = gameInfo[selectGame.value].GameCode; //Make sure you have add game ID to Dropdown    
-            // languageCode 0 and every other value both send "en-us".
-            rqArgs.Language = (languageCode == 0 ? "en-us" : "en-us");
+            // languageCode 0 sends "en-us", every other value "zh-cn".
+            rqArgs.Language = (languageCode == 0 ? "en-us" : "zh-cn");
             rqArgs.TargetPlatform = (int) TARGET_PLATFORM.BROWSER;
 
             HTTPRequest rq = new HTTPRequest(new Uri(lobbyServiceUrl + lobbyGameLoginUrl), HTTPMethods.Post, OnLobbyGameLoginCompleted);
@@ -431,15 +431,16 @@ namespace SampleP8Lobby
         public void ReloadScene()
         {
             // currentGameSession is null when Init never ran. Cleanup runs before the ticket is
-            // cleared and the scene reloads.
+            // cleared and a new game login runs.
             if (currentGameSession != null)
             {
                 currentGameSession.OnCleanup();
             }
 
-            // Cleared so the reloaded game gets no old ticket unless a new game login sets one.
+            // Cleared so the reloaded game gets no old ticket: the new game login sets a fresh one
+            // and then loads the game scene again.
             gameTicket = string.Empty;
-            SceneManager.LoadSceneAsync(SceneManager.GetActiveScene().name);
+            DoGameLogin();
         }
 
         /// <summary>

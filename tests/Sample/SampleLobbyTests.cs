@@ -145,17 +145,20 @@ namespace Tests.Sample
         }
 
         [Fact]
-        public void ReloadScene_cleans_up_the_game_and_reloads_it_without_a_ticket()
+        public void ReloadScene_cleans_up_the_game_and_reloads_it_with_a_fresh_ticket()
         {
             using (var app = InGame())
             {
                 var game = new RecordingGame();
                 var old = Object.FindObjectOfType<SampleGameImpl>();
+                string first = Ticket();
                 RecordingGame.Helper.Init("1009", game);
                 RecordingGame.Helper.ReloadScene();
                 Assert.Equal("cleanup", game.Calls[1]);
-                app.Until(() => old == null && Ticket() == "Received game ticker: ", "the reloaded game");
+                app.Until(() => old == null && Ticket()?.Length > 30, "the reloaded game with a ticket");
                 Assert.Equal("SampleGame", app.Scene);
+                Assert.NotEqual(first, Ticket());
+                Assert.Equal("demo01", app.Server.TicketPlayer(Ticket().Substring("Received game ticker: ".Length)));
             }
         }
 
