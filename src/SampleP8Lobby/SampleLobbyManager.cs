@@ -256,14 +256,14 @@ namespace SampleP8Lobby
         private void OnLobbyLoginCompleted(HTTPRequest originalRequest, HTTPResponse response)
         {
             // A failed request ends the flow here, and the player has to press login again.
-            if (!response.IsSuccess)
+            if (response == null || !response.IsSuccess)
             {
                 txtStatus.text = "Lobby Login Error";
                 Debug.LogError("<color=red>{ERROR}" +
                                "Lobby Service Request Tag: " + originalRequest.Tag +
                                " Failed: " +
-                               response.StatusCode + "(" +
-                               response.Message + ")</color>");
+                               (response != null ? response.StatusCode : -1) + "(" +
+                               (response != null ? response.Message : "no response") + ")</color>");
 
                 return;
             }
@@ -304,14 +304,14 @@ namespace SampleP8Lobby
         /// <param name="response">Response.</param>
         private void OnLobbyGameLoginCompleted(HTTPRequest originalRequest, HTTPResponse response)
         {
-            if (!response.IsSuccess)
+            if (response == null || !response.IsSuccess)
             {
                 txtStatus.text = "Game login error";
                 Debug.LogError("<color=red>{ERROR}" +
                                "Lobby Service Request Tag: " + originalRequest.Tag +
                                " Failed: " +
-                               response.StatusCode + "(" +
-                               response.Message + ")</color>");
+                               (response != null ? response.StatusCode : -1) + "(" +
+                               (response != null ? response.Message : "no response") + ")</color>");
 
                 return;
             }

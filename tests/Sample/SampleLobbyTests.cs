@@ -52,6 +52,17 @@ namespace Tests.Sample
             }
         }
 
+        [Fact]
+        public void An_unreachable_lobby_service_shows_the_login_error()
+        {
+            using (var app = LoginScene())
+            {
+                app.Server.Dispose();
+                Login(app, "demo01", "pass1234", 0);
+                app.Until(() => app.Shows("Lobby Login Error"), "the login error");
+            }
+        }
+
         [Theory]
         [InlineData(0, "1009")]
         [InlineData(1, "1011")]
