@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using System.Collections.Generic;
 using BestHTTP;
@@ -161,7 +162,7 @@ namespace ObvoFen
 		{
 			ConnectionRequestData connData = serviceQueue[0];
 
-			bool isCached = serviceRequestDataDict.ContainsKey(connData.serviceApiKey);
+			bool isCached = serviceRequestDataDict.ContainsKey(connData.serviceApiKey) && serviceRequestDataDict[connData.serviceApiKey] == connData;
 
 			Debug.Log ("Start request: " + connData.serviceApiKey);
 
@@ -174,7 +175,7 @@ namespace ObvoFen
 					CurrentTime(),
 					isCached ? "CACHED" : connData.request.MethodType.ToString(),
 					connData.request.Uri.AbsoluteUri,
-					connData.request.RawData == null ? string.Empty : Convert.ToBase64String(connData.request.RawData),
+					connData.request.RawData == null ? string.Empty : Convert.ToBase64String(Encoding.UTF8.GetBytes(Regex.Replace(Encoding.UTF8.GetString(connData.request.RawData), "\"(\\w*Password)\":\"(\\\\.|[^\"\\\\])*\"", "\"$1\":\"***\""))),
 					connData.requestMsg);
 
 				Debug.Log (logMsg);
@@ -202,13 +203,14 @@ namespace ObvoFen
 				switch (connData.request.State)
 				{
 				case HTTPRequestStates.Finished:
+					currentAttempt = -1;
 					OnRequestFinished (connData);
 					return;
 				case HTTPRequestStates.Error:
 				case HTTPRequestStates.ConnectionTimedOut:
 				case HTTPRequestStates.TimedOut:
-				// The attempt counter is shared across all requests and reset to -1 only when
-				// retries run out. With maxAttempt 3 there are two retries, at attempts 1 and 2,
+				// The attempt counter is shared across all requests and reset to -1 when a request
+				// finishes or retries run out. With maxAttempt 3 there are two retries, at attempts 1 and 2,
 				// each after retryDelay seconds.
 				currentAttempt = currentAttempt < 0 ? 1 : currentAttempt+1;
 
@@ -246,7 +248,7 @@ namespace ObvoFen
 							errMsg = connData.request.Exception != null ? (connData.request.Exception.Message + "\n" + connData.request.Exception.StackTrace) : "No Exception";
 						}
 
-						NotifyConnectionError (-1, string.Empty);
+						NotifyConnectionError (errCode, errMsg);
 					}
 					else
 					{
@@ -259,9 +261,10 @@ namespace ObvoFen
 						}
 					}
 					return;
-				// Aborted requests leave the queue and isProcessingQueue untouched.
+				// An aborted request is dropped and the queue moves on.
 				case HTTPRequestStates.Aborted:
 					Debug.LogWarning("Request aborted");
+					OnNotifyNextRequest();
 					return;
 				}
 			}

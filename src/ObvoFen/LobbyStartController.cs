@@ -74,7 +74,7 @@ namespace ObvoFen
 				while (!loadJsonRequest.isDone)
 					yield return null;
 
-				if (loadJsonRequest.isNetworkError) {
+				if (loadJsonRequest.isNetworkError || loadJsonRequest.isHttpError) {
 					OnNetworkError ();
 
 					Debug.LogError ("<color=red> Failed to Load Version Checking Json: " + loadJsonRequest.error + "</color>");

@@ -94,7 +94,8 @@ namespace StubServers
             {
                 bankIds.Add(bank.GetProperty("Id").GetString());
             }
-            var config = JsonDocument.Parse(Read(serverConfig)).RootElement;
+            // A config name with no data file is answered 404, as a CDN answers a missing file.
+            var config = JsonDocument.Parse(File.Exists(Path.Combine(dataDir, serverConfig)) ? Read(serverConfig) : "{}").RootElement;
             serviceMaintenance = config.TryGetProperty("StubServiceMaintenance", out var flag) && flag.GetBoolean();
         }
 

@@ -39,6 +39,17 @@ namespace Tests.Lobby
             }
         }
 
+        [Fact]
+        public void A_config_answered_with_an_http_error_shows_the_retry_popup()
+        {
+            using (var app = new Harness("server-config-missing.json").Start(ObvoFenScenes.Register, "epic-start"))
+            {
+                app.Until(() => app.Shows("txtErrorTitle: NETWORK CONNECTION ERROR"), "the network popup");
+                Assert.True(app.Logged("Failed to Load Version Checking Json: HTTP/1.1 404"));
+                Assert.False(app.Logged("Start request: LobbyServiceStatus"));
+            }
+        }
+
         [Theory]
         [InlineData("server-config-maintenance.json", "QUIT")]
         [InlineData("server-config-service-maintenance.json", "OK")]

@@ -52,6 +52,21 @@ namespace Tests.Rules
         }
 
         [Fact]
+        public void Two_requests_of_one_type_made_together_are_both_sent_and_answered()
+        {
+            using (var app = App())
+            {
+                var resolver = new Resolver();
+                Get(LobbyServiceAPI.LobbyServiceStatus, resolver, forceReset: true);
+                Get(LobbyServiceAPI.LobbyServiceStatus, resolver, forceReset: true);
+                Get(LobbyServiceAPI.GetWithdrawalBank, resolver);
+                app.Until(() => resolver.Replies.Any(r => r.StartsWith("GetWithdrawalBank")), "the bank reply");
+                Assert.Equal(3, resolver.Replies.Count);
+                Assert.StartsWith("LobbyServiceStatus: {\"IsMaintenance\":\"false\"", resolver.Replies[1]);
+            }
+        }
+
+        [Fact]
         public void A_repeated_request_is_answered_from_the_cache_unless_reset()
         {
             using (var app = App())
