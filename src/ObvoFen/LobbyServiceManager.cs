@@ -99,8 +99,8 @@ namespace ObvoFen
 			{
 				HTTPRequest request = new HTTPRequest(new Uri(url), _method, OnRequestFinished);
 
-				// The tag is the service name, and replies are matched back to queue entries by
-				// tag, so two queued requests of the same type resolve to the first one.
+				// The tag is the service name, and replies are matched back to the first queue
+				// entry with that tag, which is the head in flight.
 				request.Tag = serviceType.ToString();
 
 				request.Timeout = TimeSpan.FromSeconds((double)timeout);
