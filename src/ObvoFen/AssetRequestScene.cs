@@ -83,15 +83,18 @@ namespace ObvoFen
         }
 
         /// <summary>
-        /// Unloads every bundle along with its loaded objects, then drops the array so the next
-        /// SetBundle allocates a new one.
+        /// Unloads every bundle that was set along with its loaded objects, then drops the array so
+        /// the next SetBundle allocates a new one.
         /// </summary>
         public override void RemoveAsset()
         {
             if (sceneBundle != null){
                 for (int i = 0; i < sceneBundle.Length; i++)
                 {
-                    sceneBundle[i].Unload(true);
+                    if (sceneBundle[i] != null)
+                    {
+                        sceneBundle[i].Unload(true);
+                    }
                 }
                 sceneBundle = null;
             }

@@ -131,15 +131,21 @@ namespace ObvoFen
       if (!string.IsNullOrEmpty(www.error))
       {
         Debug.LogError("<color=red> Download error code: " + www.responseCode + ", messages: " + www.error + "</color>");
+        www.Dispose();
+        Singleton<LobbyPopupManager>.Instance.TriggerPopupPanel(PopupType.ERROR, "NETWORK CONNECTION ERROR", string.Empty, "Please check your internet connection.", "RETRY", () =>
+        {
+          OnUpdateButtonClicked();
+        });
         yield break;
       }
 
       isDone = true;
-      downloadedBytes = ulong.Parse(updateFileSize);
+      ulong.TryParse(updateFileSize, out downloadedBytes);
 
       fileName = LobbyPropertiesManager.Instance.serverInfo.appUrl.Substring(LobbyPropertiesManager.Instance.serverInfo.appUrl.LastIndexOf("/") + 1);
       fullPath = Application.persistentDataPath + "/" + fileName;
       System.IO.File.WriteAllBytes(fullPath, www.downloadHandler.data);
+      www.Dispose();
 
       InstallApk();
     }
@@ -154,7 +160,7 @@ namespace ObvoFen
 
     private void DownloadWatcher()
     {
-      if (hasPreparedToDownloadAndroid && downloadedBytes > 0)
+      if (hasPreparedToDownloadAndroid && downloadedBytes > 0 && updateFileSize != null)
       {
         double totalSize = ConvertToMBs(updateFileSize);
         double downloadedSize = ConvertToMBs(downloadedBytes);

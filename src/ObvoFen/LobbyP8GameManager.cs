@@ -30,8 +30,8 @@ namespace ObvoFen
         }
 
         /// <summary>
-        /// Polls scene download progress every physics step while a download started here is
-        /// running; isDownloading is cleared in OnGameSceneReady.
+        /// Polls scene download progress every physics step while a launch waits for a scene
+        /// download; isDownloading is cleared in OnGameSceneReady.
         /// </summary>
         protected void FixedUpdate()
         {
@@ -59,8 +59,7 @@ namespace ObvoFen
 
         /// <summary>
         /// Branch order matters: a download already running or queued must not start a second
-        /// request. The running-download branch only refreshes progress once and adds no completion
-        /// listener, so nothing here continues the launch when it finishes.
+        /// request; the launch waits for it with the completion listener instead.
         /// </summary>
         private void CheckGameSceneAvailability()
         {
@@ -73,13 +72,19 @@ namespace ObvoFen
             // Check If Downloading
             else if (Singleton<LobbyStreamContentManager>.Instance.GetIsDownloading(RequestAssetType.scene, launchInfo.gameCode))
             {
+                isDownloading = true;
                 Singleton<LobbyLoadingManager>.Instance.UpdateProgress(Singleton<LobbyStreamContentManager>.Instance.GetDownloadProgress(RequestAssetType.scene, RequestType.scene));
+                // Removed first, so a second launch of the same download adds no second listener.
+                Singleton<LobbyStreamContentManager>.Instance.RemoveDownloadCompleteListener(RequestAssetType.scene, OnGameSceneReady);
+                Singleton<LobbyStreamContentManager>.Instance.AddDownloadCompleteListener(RequestAssetType.scene, OnGameSceneReady);
             }
             // Check If Enqueued
             else if (Singleton<LobbyStreamContentManager>.Instance.GetIsInDownloadQueue(RequestType.scene, launchInfo.gameCode))
             {
-                // Already queued: nothing is shown and no listener is added, so this launch goes
-                // no further from here.
+                isDownloading = true;
+                Singleton<LobbyLoadingManager>.Instance.ShowLoading(false, true, null);
+                Singleton<LobbyStreamContentManager>.Instance.RemoveDownloadCompleteListener(RequestAssetType.scene, OnGameSceneReady);
+                Singleton<LobbyStreamContentManager>.Instance.AddDownloadCompleteListener(RequestAssetType.scene, OnGameSceneReady);
                 return;
             }
             // Check If Update
@@ -181,10 +186,9 @@ namespace ObvoFen
                 }
                 else
                 {
-                    ErrorDetails errorDetail = LobbyPropertiesManager.Instance.GetErrorDetail(_data.Status);
+                    // A status missing from the error list takes the 500 text.
+                    ErrorDetails errorDetail = LobbyPropertiesManager.Instance.GetErrorDetail(_data.Status) ?? LobbyPropertiesManager.Instance.GetErrorDetail(500);
                     // Any language other than en-us, zh-cn or th-th falls back to English.
-                    // GetErrorDetail returns null for codes missing from the error list, which is
-                    // dereferenced here.
                     string errorTitle = LobbySettingManager.Instance.GetLanguageString() == "en-us" ? errorDetail.title.en : LobbySettingManager.Instance.GetLanguageString() == "zh-cn" ? errorDetail.title.zh : LobbySettingManager.Instance.GetLanguageString() == "th-th" ? errorDetail.title.th : errorDetail.title.en;
                     string errorMessage = LobbySettingManager.Instance.GetLanguageString() == "en-us" ? errorDetail.message.en : LobbySettingManager.Instance.GetLanguageString() == "zh-cn" ? errorDetail.message.zh : LobbySettingManager.Instance.GetLanguageString() == "th-th" ? errorDetail.message.th : errorDetail.message.en;
                     Singleton<LobbyPopupManager>.Instance.TriggerPopupPanel(PopupType.ERROR, errorTitle, _data.Status.ToString(), errorMessage, "OK", () =>

@@ -398,7 +398,8 @@ namespace ObvoFen
 									break;
 								default:
 									// Non-scene types start no download and go to the next asset
-									// type, leaving the slot marked busy.
+									// type, leaving the slot free.
+									streamedContent.isCompleted = true;
 									continue;
 								}
 							}

@@ -68,5 +68,23 @@ namespace Tests.Launch
                 Assert.Equal(0, Count(app, "Error: "));
             }
         }
+
+        [Theory]
+        [InlineData(new[] { "1009" }, "1009")]
+        [InlineData(new[] { "1009", "1011" }, "1011")]
+        public void A_launch_while_the_game_downloads_or_waits_in_the_queue_opens_it_when_its_download_ends(string[] background, string code)
+        {
+            using (var app = Harness.InLobby())
+            {
+                foreach (string id in background)
+                {
+                    Singleton<LobbyStreamContentManager>.Instance.CreateDownloadSceneRequest(id);
+                }
+                app.Do("page launch(" + code + ")");
+                app.Until(() => app.Scene == "SampleGame" && Ticket() != null, "the game with its ticket");
+                Assert.Equal(code, RecordingGame.Helper.GetGameIdFromLobby());
+                Assert.Equal(1, Count(app, "Start request: LobbyGameLogin"));
+            }
+        }
     }
 }

@@ -123,14 +123,22 @@ namespace Tests.Launch
             }
         }
 
-        [Fact]
-        public void A_refused_game_login_shows_its_error_popup_whose_OK_returns_to_the_web_lobby()
+        [Theory]
+        [InlineData(true, "เซสชันหมดอายุ")]
+        [InlineData(false, "เซิร์ฟเวอร์ผิดพลาด")]
+        public void A_refused_game_login_shows_its_error_popup_whose_OK_returns_to_the_web_lobby(bool listed, string title)
         {
             using (var app = Harness.InLobby("expired01"))
             {
+                if (!listed)
+                {
+                    // A status the error list does not name: the popup takes the server error's text.
+                    var properties = ObvoFen.LobbyPropertiesManager.Instance;
+                    properties.errorList = SimpleJSON.JSON.Parse(properties.errorList.ToString().Replace("\"4000\"", "\"4999\""));
+                }
                 app.Do("page launch(1009)");
                 app.Until(() => app.Shows("txtErrorCode: 4000"), "the error popup");
-                Assert.True(app.Shows("txtErrorTitle: เซสชันหมดอายุ"));
+                Assert.True(app.Shows("txtErrorTitle: " + title));
                 Assert.Null(Object.FindObjectOfType<SampleGameImpl>());
                 app.Frames(10);
                 Assert.Equal("tapped btnOkay", app.Do("tap btnOkay"));

@@ -1,5 +1,6 @@
 using ObvoFen;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace Tests.Rules
@@ -37,6 +38,21 @@ namespace Tests.Rules
                 streams.Initialize();
                 Assert.True(streams.GetIsRequiredDownload(RequestType.scene, "1009"));
                 Assert.True(streams.GetIsRequiredUpdate(RequestType.scene, "1009"));
+            }
+        }
+
+        [Fact]
+        public void Removing_a_scene_whose_download_stopped_after_its_first_bundle_unloads_that_bundle()
+        {
+            using (var app = new Harness())
+            {
+                var www = UnityWebRequest.GetAssetBundle(app.Server.BaseUrl + "bundles/android_SampleGame.unity3d?1", 1, 0);
+                www.SendWebRequest();
+                app.Until(() => www.isDone, "the first bundle");
+                var scene = new AssetRequestScene { sceneDownloadUrls = new[] { "android_SampleGame.unity3d", "android_SampleGameExtra.unity3d" } };
+                scene.SetBundle(DownloadHandlerAssetBundle.GetContent(www));
+                scene.RemoveAsset();
+                Assert.Null(scene.sceneBundle);
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ObvoFen;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -29,6 +30,34 @@ namespace Tests.Web
                 app.Do("tap btnInstall");
                 Assert.True(app.Logged(install));
                 Assert.Equal("epic-start", app.Scene);
+            }
+        }
+
+        [Theory]
+        [InlineData("size")]
+        [InlineData("download")]
+        public void After_a_failed_size_request_or_apk_download_the_apk_still_reaches_the_installer(string failing)
+        {
+            using (var app = new Harness("server-config-update.json").Start(ObvoFenScenes.Register, "epic-start"))
+            {
+                app.Until(() => app.Shows("btnOkay: UPDATE"), "the update popup");
+                var info = LobbyPropertiesManager.Instance.serverInfo;
+                string downloadUrl = info.downloadUrl;
+                info.downloadUrl = "http://127.0.0.1:1/";   // nothing answers there
+                if (failing == "size")
+                {
+                    UnityEngine.Object.FindObjectOfType<LobbyAppUpdateController>().ShowUpdatePopup("again");
+                    app.Until(() => app.Shows("txtErrorMessage: again"), "the update popup after the failed size request");
+                    info.downloadUrl = downloadUrl;
+                }
+                app.Do("tap btnOkay");
+                if (failing == "download")
+                {
+                    app.Until(() => app.Shows("btnOkay: RETRY"), "the download error popup");
+                    info.downloadUrl = downloadUrl;
+                    app.Do("tap btnOkay");
+                }
+                app.Until(() => app.Logged("AppUpdater.install(") && app.Shows("btnInstall"), "the installer and the install button");
             }
         }
     }
