@@ -279,7 +279,7 @@ namespace ObvoFen
                 {
                     OnResetInteractableObjects();
 
-                    ErrorDetails errorDetails = LobbyPropertiesManager.Instance.GetErrorDetail(lobbyLoginResponse.Status);
+                    ErrorDetails errorDetails = LobbyPropertiesManager.Instance.GetErrorDetail(lobbyLoginResponse.Status) ?? LobbyPropertiesManager.Instance.GetErrorDetail(500);
                     string title = LobbySettingManager.Instance.GetLanguageString() == "en-us" ? errorDetails.title.en : LobbySettingManager.Instance.GetLanguageString() == "zh-cn" ? errorDetails.title.zh : LobbySettingManager.Instance.GetLanguageString() == "th-th" ? errorDetails.title.th : errorDetails.title.en;
                     string message = LobbySettingManager.Instance.GetLanguageString() == "en-us" ? errorDetails.message.en : LobbySettingManager.Instance.GetLanguageString() == "zh-cn" ? errorDetails.message.zh : LobbySettingManager.Instance.GetLanguageString() == "th-th" ? errorDetails.message.th : errorDetails.message.en;
 

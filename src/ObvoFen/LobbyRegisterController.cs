@@ -566,7 +566,7 @@ namespace ObvoFen
         {
             // Title and message fall back to English for any language other than the three handled
             // here.
-            ErrorDetails errorDetail = LobbyPropertiesManager.Instance.GetErrorDetail(errorCode);
+            ErrorDetails errorDetail = LobbyPropertiesManager.Instance.GetErrorDetail(errorCode) ?? LobbyPropertiesManager.Instance.GetErrorDetail(500);
 
             Singleton<LobbyPopupManager>.Instance.TriggerPopupPanel(PopupType.ERROR,
                 LobbySettingManager.Instance.GetLanguageString() == "en-us" ? errorDetail.title.en :
