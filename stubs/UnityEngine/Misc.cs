@@ -210,6 +210,16 @@ namespace UnityEngine
             Set(key, value);
         }
 
+        public static float GetFloat(string key, float defaultValue)
+        {
+            return Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            Set(key, value);
+        }
+
         public static string GetString(string key)
         {
             return GetString(key, "");

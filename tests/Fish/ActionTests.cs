@@ -140,6 +140,22 @@ namespace Tests.Fish
         }
 
         [Fact]
+        public void A_fish_of_special_type_six_to_nine_swims_and_dies_with_its_payout()
+        {
+            using (var app = Table(3))
+            {
+                TableTests.Join(app, "standalone", "Fish10");
+                FishInPlay(app);
+                int id = app.Server.Fish.PlayerIds[0];
+                string fish = "{\"targetId\":900,\"targetType\":3,\"lifePoint\":1,\"specialType\":7,\"payout\":30}";
+                app.Server.Fish.Send(id, "{\"type\":\"batch\",\"game\":{\"curGameTime\":1,\"maxGameTime\":60,\"roundId\":1},"
+                    + "\"fish\":[{\"pathId\":\"R_1\",\"spawnTime\":0,\"sustainTime\":60,\"targetInfo\":[" + fish + "]}]}");
+                app.Server.Fish.Send(id, "{\"type\":\"fishDeath\",\"playerId\":" + id + ",\"weaponId\":1,\"credit\":1030,\"deathInfo\":[" + fish.Replace("\"lifePoint\":1", "\"lifePoint\":0") + "]}");
+                app.Until(() => app.Shows("Payout(Clone): 30") && app.Shows("addCoinText: +30") && app.Shows("creditText: 1,030.00"), "the kill");
+            }
+        }
+
+        [Fact]
         public void A_stun_fish_holds_the_fish_in_play_for_ten_seconds()
         {
             using (var app = Table(3))

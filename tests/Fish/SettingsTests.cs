@@ -33,6 +33,13 @@ namespace Tests.Fish
                 {
                     Assert.Equal((0, 1, 1), (PlayerPrefs.GetInt("FishM"), PlayerPrefs.GetInt("FishS"), PlayerPrefs.GetInt("FishL")));
                     Assert.Equal(1, game.languageCode);
+
+                    // A volume between 0 and 1 is kept as it is for the next start.
+                    game.SetMusicValume(0.5f);
+                    game.SetSfxValume(0.25f);
+                    var next = new GameObject("next").AddComponent<GameImpl>();
+                    next.StandaloneInitGame(null);
+                    Assert.Equal((0.5f, 0.25f), (next.musicVolume, next.sfxVolume));
                 }
             }
         }

@@ -102,6 +102,7 @@ namespace Tests.Fish
                 double end = Clock;
                 app.Frames(5);
                 Assert.Equal(end, Clock);
+                Assert.True(app.Shows("timeText: 0:00"));
                 Assert.Empty(Area.GetFishType);
             }
         }

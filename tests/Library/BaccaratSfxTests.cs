@@ -72,9 +72,9 @@ namespace Tests.Library
 
         [Theory]
         [InlineData(1f, "1")]
-        [InlineData(0.6f, "0")]
+        [InlineData(0.6f, "0.6")]
         [InlineData(0f, "0")]
-        public void Sound_is_on_or_off_by_the_volume_of_GameImpl(float volume, string heard)
+        public void Sound_plays_at_the_volume_of_GameImpl(float volume, string heard)
         {
             using (var app = new Harness())
             {

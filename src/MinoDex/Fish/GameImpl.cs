@@ -136,10 +136,9 @@ namespace MinoDex.Fish{
                 PlayerPrefs.Save();
             }
 
-            // Volumes are stored as ints, so the setters below truncate: (int)0.7 is saved as 0,
-            // while the cached property keeps 0.7 until the next start.
-            this.musicVolume = PlayerPrefs.GetInt("FishM");
-            this.sfxVolume = PlayerPrefs.GetInt("FishS");
+            // The setters below save volumes as floats; the first-run defaults above are ints.
+            this.musicVolume = PlayerPrefs.GetFloat("FishM", PlayerPrefs.GetInt("FishM"));
+            this.sfxVolume = PlayerPrefs.GetFloat("FishS", PlayerPrefs.GetInt("FishS"));
             this.languageCode = PlayerPrefs.GetInt("FishL");
 
 
@@ -173,7 +172,7 @@ namespace MinoDex.Fish{
             }
             else
             {
-                PlayerPrefs.SetInt("FishM", (int)value);
+                PlayerPrefs.SetFloat("FishM", value);
                 PlayerPrefs.Save();
                 this.musicVolume = value;
             }
@@ -189,7 +188,7 @@ namespace MinoDex.Fish{
             }
             else
             {
-                PlayerPrefs.SetInt("FishS", (int)value);
+                PlayerPrefs.SetFloat("FishS", value);
                 PlayerPrefs.Save();
                 this.sfxVolume = value;
             }

@@ -34,9 +34,8 @@ namespace MinoDex.Fish10
         {
             game = tempGame;
             _curTime = game.curGameTime;
-            // Before the round runs, the label shows elapsed seconds; once running it switches to
-            // a remaining-time minutes:seconds format.
-            timeText.text = ((int)_curTime).ToString();
+            displayCurrentTime = _curTime >= game.maxGameTime ? 0 : (int)System.Math.Ceiling(game.maxGameTime - _curTime);
+            timeText.text = (displayCurrentTime / 60) + ":" + (displayCurrentTime % 60).ToString("00");
         }
 
 
@@ -46,8 +45,8 @@ namespace MinoDex.Fish10
             {
                 _curTime += deltaTime;
                 // The +1 rounds the countdown up: with maxGameTime 300 and curTime 10.4, 289 plus
-                // 1 gives 290, shown as 4:50.
-                displayCurrentTime = (int)(game.maxGameTime - _curTime) + 1;
+                // 1 gives 290, shown as 4:50. From maxGameTime on it shows 0:00.
+                displayCurrentTime = _curTime >= game.maxGameTime ? 0 : (int)(game.maxGameTime - _curTime) + 1;
                 timeText.text = (displayCurrentTime / 60) + ":" + (displayCurrentTime % 60).ToString("00");
 
                 // Stops itself at maxGameTime, so the controller's own check sees curTime no

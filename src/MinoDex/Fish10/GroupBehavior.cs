@@ -246,7 +246,7 @@ namespace MinoDex.Fish10
             float progress = float.Parse(sp[1]);
             specialAnim[index].SetInteger("pattern", markedPatternId);
 
-            float percent = 0.0f;
+            float percent = progress;
             specialAnim[index].Play(markedPatternId.ToString(), 0, percent);
 
         }

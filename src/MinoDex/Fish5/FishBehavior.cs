@@ -115,9 +115,8 @@ namespace MinoDex.Fish5
             {
                 gb.RemoveFish(this);
             }
-            // Special types index specialEffectObj from 10, so type 10 shows element 0; a type
-            // from 6 to 9 gives a negative index.
-            if (this.fish.specialType >= 6)
+            // Special types index specialEffectObj from 10, so type 10 shows element 0.
+            if (this.fish.specialType >= 10)
             {
                 if (specialEffectObj.Length > 0)
                 {
@@ -301,7 +300,7 @@ namespace MinoDex.Fish5
             }
 
             int num = this.pv.playerDict[playerId].seatId - 1;
-            if (this.fish.specialType >= 6 && specialEffectObj.Length > 0)
+            if (this.fish.specialType >= 10 && specialEffectObj.Length > 0)
             {
                 this.pv.gunList[num].SendSpecialFish(this.fish.specialType);
                 if (specialEffectObj.Length > 0)

@@ -405,6 +405,7 @@ namespace MinoDex.Fish5
             else if (roundUpdate.roundNumber == 2 && roundUpdate.roundPhase == 2)
             {
                 //End PAUSE
+                this.gameStart = false;
                 this.EndGame();
             }
             else if (roundUpdate.roundNumber == 1 && roundUpdate.roundPhase == 1)

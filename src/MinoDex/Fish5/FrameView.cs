@@ -27,20 +27,21 @@ namespace MinoDex.Fish5
 
             this.game = tempGame;
             this._curTime = game.curGameTime;
-            timeText.text = ((int)(_curTime)).ToString(); ;
+            displayCurrentTime = _curTime >= game.maxGameTime ? 0 : (int)System.Math.Ceiling(game.maxGameTime - _curTime);
+            timeText.text = displayCurrentTime / 60 + ":" + (displayCurrentTime % 60).ToString("00");
         }
 
 
         /// <summary>
         /// The clock only moves after StartGame. The display counts down with a +1, so at curTime
-        /// 0.4 of 300 it shows "5:00"; the clock stops once curTime reaches maxGameTime.
+        /// 0.4 of 300 it shows "5:00"; the clock stops at "0:00" once curTime reaches maxGameTime.
         /// </summary>
         public void SetCurTime(double deltaTime)
         {
             if (this.gameStart)
             {
                 this._curTime += deltaTime;
-                displayCurrentTime = (int)(game.maxGameTime - _curTime) + 1;
+                displayCurrentTime = _curTime >= game.maxGameTime ? 0 : (int)(game.maxGameTime - _curTime) + 1;
 
                 timeText.text = displayCurrentTime / 60 + ":" + (displayCurrentTime % 60).ToString("00");
 

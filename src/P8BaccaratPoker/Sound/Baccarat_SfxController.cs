@@ -111,12 +111,11 @@ namespace P8BaccaratPoker.Sound
 
             tempSource.pitch = 1;
 
-            // Volume is all-or-nothing: any sfxVolume from 0 up to just under 1 truncates to 0 and
-            // mutes; 1 or more plays at full volume. For example, 0.6 becomes 0 and is silent.
-            int volume = 1;
-            if ((int)gameImpl.sfxVolume == 0)
+            // Plays at sfxVolume, at most full volume: 0.6 plays at 0.6, 0 is silent.
+            float volume = 1;
+            if (gameImpl.sfxVolume < 1)
             {
-                volume = 0;
+                volume = gameImpl.sfxVolume;
             }
             tempSource.PlayOneShot(clip, volume);
 
@@ -155,13 +154,13 @@ namespace P8BaccaratPoker.Sound
 
             tempSource.pitch = 1;
 
-            int volume = 1;
+            float volume = 1;
             GameImpl gameImpl = GameObject.FindObjectOfType<GameImpl>();
-            if ((int)gameImpl.sfxVolume == 0)
+            if (gameImpl.sfxVolume < 1)
             {
-                volume = 0;
+                volume = gameImpl.sfxVolume;
             }
-            // With an empty list the loop never runs, so the added source is never destroyed.
+            // With an empty list the loop never runs, so the source is destroyed after it.
             for (int i = 0; i < clip.Count; i++)
             {
                 tempSource.PlayOneShot(clip[i], volume);
@@ -177,6 +176,8 @@ namespace P8BaccaratPoker.Sound
                 }
 
             }
+            if (clip.Count == 0)
+                Destroy(tempSource);
             if (voice)
                 voiceCondition = false;
         }
@@ -204,14 +205,13 @@ namespace P8BaccaratPoker.Sound
         }
 
         /// <summary>
-        /// True only when sfxVolume truncates to exactly 1, so values such as 0.5 or 2 both report
-        /// false.
+        /// True when sfxVolume is above 0, so sounds play.
         /// </summary>
         public bool SoundCondition()
         {
             GameImpl gameImpl = GameObject.FindObjectOfType<GameImpl>();
 
-            if ((int)gameImpl.sfxVolume == 1)
+            if (gameImpl.sfxVolume > 0)
                 return true;
             else
                 return false;
