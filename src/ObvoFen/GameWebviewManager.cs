@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -159,16 +160,22 @@ namespace ObvoFen
 
       isProcessMessage = true;
 
-      HandleLoadInit(messageQueue[0]);
-      HandleLoadProgress(messageQueue[0]);
-      HandleGameInit(messageQueue[0]);
-      HandleError(messageQueue[0]);
-      HandleSetting(messageQueue[0]);
-      HandleGoToLobby(messageQueue[0]);
-      HandleGoToLogin(messageQueue[0]);
-
-      messageQueue.RemoveAt(0);
-      ProcessMessage();
+      try
+      {
+        HandleLoadInit(messageQueue[0]);
+        HandleLoadProgress(messageQueue[0]);
+        HandleGameInit(messageQueue[0]);
+        HandleError(messageQueue[0]);
+        HandleSetting(messageQueue[0]);
+        HandleGoToLobby(messageQueue[0]);
+        HandleGoToLogin(messageQueue[0]);
+      }
+      finally
+      {
+        // A handler that throws does not hold up the messages after it.
+        messageQueue.RemoveAt(0);
+        ProcessMessage();
+      }
     }
 
     private void HandleLoadInit(UniWebViewMessage message)
@@ -193,7 +200,7 @@ namespace ObvoFen
           // enable cancel button
           Singleton<LobbyLoadingManager>.Instance.UpdateCancelButton(true);
 
-          Singleton<LobbyLoadingManager>.Instance.UpdateProgress(float.Parse(message.Args["progress"]));
+          Singleton<LobbyLoadingManager>.Instance.UpdateProgress(float.Parse(message.Args["progress"], CultureInfo.InvariantCulture));
           Singleton<LobbyLoadingManager>.Instance.KeepShowLoading();
         }
         else
@@ -260,12 +267,12 @@ namespace ObvoFen
       {
         if (message.Args.ContainsKey("bgm"))
         {
-          LobbySettingManager.Instance.SetBgmVolume(float.Parse(message.Args["bgm"]));
+          LobbySettingManager.Instance.SetBgmVolume(float.Parse(message.Args["bgm"], CultureInfo.InvariantCulture));
         }
 
         if (message.Args.ContainsKey("sfx"))
         {
-          LobbySettingManager.Instance.SetSfxVolume(float.Parse(message.Args["sfx"]));
+          LobbySettingManager.Instance.SetSfxVolume(float.Parse(message.Args["sfx"], CultureInfo.InvariantCulture));
         }
       }
     }

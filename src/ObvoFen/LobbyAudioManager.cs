@@ -156,7 +156,7 @@ namespace ObvoFen
                     yield return null;
                 }
 
-                if (www.isNetworkError)
+                if (www.isNetworkError || www.isHttpError)
                 {
                     if (retryCount > 0)
                     {

@@ -138,18 +138,15 @@ namespace ObvoFen
                     yield return null;
                 }
 
-                if (www.isNetworkError)
+                if (www.isNetworkError && retryCount > 0)
                 {
-                    if (retryCount > 0)
-                    {
-                        // On a network error the callback comes only from a retry; with no retries
-                        // left onComplete never runs.
-                        StartCoroutine(GetLoadingImage(gameCode, isGame, isPortrait, retryCount - 1, onComplete));
-                    }
+                    // On a network error the callback comes from the retry; with no retries left
+                    // the bundled default below is used.
+                    StartCoroutine(GetLoadingImage(gameCode, isGame, isPortrait, retryCount - 1, onComplete));
 
                     Debug.LogError(www.error);
                 }
-                else if (www.downloadHandler.isDone && www.downloadHandler.data != null)
+                else if (!www.isNetworkError && !www.isHttpError && www.downloadHandler.isDone && www.downloadHandler.data != null)
                 {
                     // The size is a placeholder; LoadImage resizes to the decoded image.
                     Texture2D t = new Texture2D(1560, 720, TextureFormat.RGB24, false);
@@ -159,6 +156,10 @@ namespace ObvoFen
                             LobbyPropertiesManager.Instance.GameBG = t;
                         else
                             LobbyPropertiesManager.Instance.DefaultBG = t;
+                    }
+                    else
+                    {
+                        Destroy(t);
                     }
 
                     // Called even when decoding failed, leaving the old background in place.
@@ -172,8 +173,8 @@ namespace ObvoFen
                         StartCoroutine(GetLoadingImage(gameCode, isGame, isPortrait, retryCount - 1, onComplete));
                     }
                     else{
-                        // After the last retry the bundled default is used, so non-network
-                        // failures always finish.
+                        // After the last retry the bundled default is used, so failures always
+                        // finish.
                         var t = isPortrait ? new Texture2D(720, 1560, TextureFormat.RGB24, false) : new Texture2D(1560, 720, TextureFormat.RGB24, false);
                         if (t.LoadImage(isPortrait ? this.defaultVerticalTexture.EncodeToJPG(): this.defaultHorizontalTexture.EncodeToJPG()))
                         {
@@ -201,8 +202,9 @@ namespace ObvoFen
 
         public void HideConnectionLoading()
         {
-            // Already hidden, so no new tween is started.
-            if (CG_NetworkLoading[loadIndex].alpha <= 0)
+            // Already hidden, so no new tween is started. Blocking tells it, not alpha: a show
+            // blocks at once, before its fade-in has raised alpha.
+            if (!CG_NetworkLoading[loadIndex].blocksRaycasts)
                 return;
 
             this.CG_NetworkLoading[loadIndex].DOKill();

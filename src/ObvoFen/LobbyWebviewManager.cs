@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -134,23 +135,29 @@ namespace ObvoFen
 
 			isProcessMessage = true;
 
-			HandleLoadInit(messageQueue[0]);
-			HandleLoadProgress(messageQueue[0]);
-			HandleLoadingError(messageQueue[0]);
-			HandleGameInit(messageQueue[0]);
-			HandleGameReady(messageQueue[0]);
-			HandleSetting(messageQueue[0]);
-			HandleTransferString(messageQueue[0]);
-			HandleError(messageQueue[0]);
-			HandleExternalLink(messageQueue[0]);
-			HandleGameRedirect(messageQueue[0]);
-			HandleGameLaunch(messageQueue[0]);
-			HandleLogout(messageQueue[0]);
-			HandleDebugging(messageQueue[0]);
-			HandleClipboard(messageQueue[0]);
-
-			messageQueue.RemoveAt(0);
-			ProcessMessage();
+			try
+			{
+				HandleLoadInit(messageQueue[0]);
+				HandleLoadProgress(messageQueue[0]);
+				HandleLoadingError(messageQueue[0]);
+				HandleGameInit(messageQueue[0]);
+				HandleGameReady(messageQueue[0]);
+				HandleSetting(messageQueue[0]);
+				HandleTransferString(messageQueue[0]);
+				HandleError(messageQueue[0]);
+				HandleExternalLink(messageQueue[0]);
+				HandleGameRedirect(messageQueue[0]);
+				HandleGameLaunch(messageQueue[0]);
+				HandleLogout(messageQueue[0]);
+				HandleDebugging(messageQueue[0]);
+				HandleClipboard(messageQueue[0]);
+			}
+			finally
+			{
+				// A handler that throws does not hold up the messages after it.
+				messageQueue.RemoveAt(0);
+				ProcessMessage();
+			}
 		}
 
 		#region Handle Func
@@ -167,7 +174,7 @@ namespace ObvoFen
 		{
 			if (message.Path == "load-progress")
 			{
-				LobbyLoadingManager.Instance.UpdateProgress(float.Parse(message.Args["progress"]));
+				LobbyLoadingManager.Instance.UpdateProgress(float.Parse(message.Args["progress"], CultureInfo.InvariantCulture));
 				LobbyLoadingManager.Instance.KeepShowLoading();
 			}
 		}
@@ -266,12 +273,12 @@ namespace ObvoFen
 			{
 				if (message.Args.ContainsKey("bgm"))
 				{
-					LobbySettingManager.Instance.SetBgmVolume(float.Parse(message.Args["bgm"]));
+					LobbySettingManager.Instance.SetBgmVolume(float.Parse(message.Args["bgm"], CultureInfo.InvariantCulture));
 				}
 
 				if (message.Args.ContainsKey("sfx"))
 				{
-					LobbySettingManager.Instance.SetSfxVolume(float.Parse(message.Args["sfx"]));
+					LobbySettingManager.Instance.SetSfxVolume(float.Parse(message.Args["sfx"], CultureInfo.InvariantCulture));
 				}
 
 				if (message.Args.ContainsKey("lang"))

@@ -33,6 +33,21 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void On_a_decimal_comma_device_progress_climbs_and_a_bad_error_code_holds_up_no_later_message()
+        {
+            OnDevice("fr-FR", () =>
+            {
+                using (var app = OpenGame())
+                {
+                    app.Until(() => app.Shows("txtProgress: LOADING 60%"), "the page's last progress");
+                    app.Do("page error('x')");
+                    app.Do("page gotoLogin()");
+                    app.Until(() => app.Scene == "epic-login", "the login scene");
+                }
+            });
+        }
+
+        [Fact]
         public void Cancel_asks_first_no_closes_the_question_and_back_to_lobby_runs_the_page_exit()
         {
             using (var app = OpenGame())

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using ObvoFen;
 using Player;
 using Xunit;
@@ -33,12 +35,37 @@ namespace Tests.Web
                 app.Do("type IF_PhoneNumber 0891234567");
                 app.Do("type IF_Password abc12345");
                 app.Do("type IF_ConfirmPassword abc12345");
-                // One frame at once, as the tap's frame in the app would run its fade-in before any reply.
-                app.Do("tap BTN_Next");
+                // The tap within a frame, as in the app, so that frame runs its fade-in before any reply.
+                StandIn.Engine.Post(() => app.Do("tap BTN_Next"));
                 app.Frames(1);
                 var network = LobbyLoadingManager.Instance.CG_NetworkLoading[0];
                 Assert.Equal((1f, true), (network.alpha, network.blocksRaycasts));
                 app.Until(() => app.Shows("DD_Banks") && network.alpha == 0 && !network.blocksRaycasts, "the bank list");
+                // A reply within the frame of its request: hidden before the fade-in has begun.
+                LobbyLoadingManager.Instance.ShowConnectionLoading();
+                LobbyLoadingManager.Instance.HideConnectionLoading();
+                app.Frames(2);
+                Assert.Equal((0f, false), (network.alpha, network.blocksRaycasts));
+            }
+        }
+
+        [Fact]
+        public void Without_the_background_server_the_start_goes_on_with_the_bundled_background()
+        {
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-config.json"))
+                .Replace("{base}assets/", "http://127.0.0.1:1/assets/"));
+            try
+            {
+                using (var app = new Harness(config).Start(ObvoFenScenes.Register, "epic-start"))
+                {
+                    app.Until(() => app.Scene == "epic-login", "the login scene");
+                    Assert.Equal(16, LobbyPropertiesManager.Instance.DefaultBG.width);
+                }
+            }
+            finally
+            {
+                File.Delete(config);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using ObvoFen;
 using Player;
@@ -14,6 +15,23 @@ namespace Tests.Web
         internal static PopupPanelController Popup => UnityEngine.Object.FindObjectOfType<PopupPanelController>();
 
         internal static LoadingPageComponent Loading(int index = 0) => LobbyLoadingManager.Instance.loadingPages[index];
+
+        /// <summary>
+        /// Runs a test on a device whose culture is the given one.
+        /// </summary>
+        internal static void OnDevice(string culture, Action test)
+        {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                test();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
+        }
 
         [Fact]
         public void The_ready_page_starts_its_music_from_the_cdn_cached_with_a_fade_and_the_server_delay()
@@ -34,6 +52,20 @@ namespace Tests.Web
                     Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data", "bgm", name)),
                         File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "bgm", name)));
                 }
+            }
+        }
+
+        [Fact]
+        public void A_track_missing_on_the_music_server_is_not_cached()
+        {
+            using (var app = Harness.InLobby())
+            {
+                string cached = Path.Combine(Application.persistentDataPath, "bgm", "missing.mp3");
+                app.Logs.Clear();
+                app.Do("page getBgms = function () { return 'missing.mp3'; }");
+                app.Do("page gameReady()");
+                app.Until(() => app.Logged("HTTP/1.1 404") || File.Exists(cached), "the music server's answer");
+                Assert.False(File.Exists(cached));
             }
         }
 
@@ -143,6 +175,22 @@ namespace Tests.Web
                 Assert.Equal(app.Server.BaseUrl + "web/game/index.html?token=" + token + "&wa=" + (arcade ? 1 : 0) + "&cid=2&lang=th-th&bgm=1&sfx=1", Page.Url);
                 Assert.Equal((portrait, !portrait, arcade), (LobbyPropertiesManager.Instance.IsPortrait, Screen.autorotateToLandscapeLeft, LobbyPropertiesManager.Instance.IsWebArcade));
             }
+        }
+
+        [Fact]
+        public void On_a_decimal_comma_device_progress_after_a_bad_error_code_brings_the_loading_page_back()
+        {
+            OnDevice("fr-FR", () =>
+            {
+                using (var app = Harness.InLobby())
+                {
+                    app.Until(() => Loading().CG_Loading.alpha == 0, "the loading page to go");
+                    app.Do("page error('x')");
+                    app.Do("page progress(0.5)");
+                    app.Frames(1);
+                    Assert.Equal(1, Loading().CG_Loading.alpha);
+                }
+            });
         }
 
         [Fact]
