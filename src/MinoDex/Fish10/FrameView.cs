@@ -66,6 +66,7 @@ namespace MinoDex.Fish10
         public void EndGame()
         {
             gameStart = false;
+            timeText.text = "0:00";
         }
     }
 }

@@ -61,6 +61,7 @@ namespace MinoDex.Fish5
         public void EndGame()
         {
             this.gameStart = false;
+            timeText.text = "0:00";
         }
 
 
