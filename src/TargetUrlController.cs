@@ -30,12 +30,17 @@ public class TargetUrlController : MonoBehaviour
 
 		if (webview != null)
 		{
-			webview.OnPageFinished -= OnWebviewPageLoaded;
-			webview.OnMessageReceived -= OnMessageReceived;
-			webview.OnOrientationChanged -= OnOrientationChanged;
-			webview.OnPageErrorReceived -= OnPageErrorReceived;
-			webview.OnShouldClose -= OnWebviewShouldClose;
+			RemoveWebviewHandlers();
 		}
+	}
+
+	private void RemoveWebviewHandlers()
+	{
+		webview.OnPageFinished -= OnWebviewPageLoaded;
+		webview.OnMessageReceived -= OnMessageReceived;
+		webview.OnOrientationChanged -= OnOrientationChanged;
+		webview.OnPageErrorReceived -= OnPageErrorReceived;
+		webview.OnShouldClose -= OnWebviewShouldClose;
 	}
 
 	private void OnDefaultURLClicked()
@@ -58,11 +63,7 @@ public class TargetUrlController : MonoBehaviour
 		if (webview != null)
 		{
 			// Removed first, so a second redirect does not subscribe the handlers twice.
-			webview.OnPageFinished -= OnWebviewPageLoaded;
-			webview.OnMessageReceived -= OnMessageReceived;
-			webview.OnOrientationChanged -= OnOrientationChanged;
-			webview.OnPageErrorReceived -= OnPageErrorReceived;
-			webview.OnShouldClose -= OnWebviewShouldClose;
+			RemoveWebviewHandlers();
 			webview.OnPageFinished += OnWebviewPageLoaded;
 			webview.OnMessageReceived += OnMessageReceived;
 			webview.OnOrientationChanged += OnOrientationChanged;
